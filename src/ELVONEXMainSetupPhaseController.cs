@@ -1814,8 +1814,8 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			{
 				foreach(ELVONEXSetupPhaseButtonsController ui_slot_controller in InventoryForCurrentPlayer.AvailableSetupPhaseSlots)
 				{
-					// A UI slot is compared with a map slot object here.
-					if (ui_slot_controller == assignedSlot)
+					// The UI slot linked to the clicked tile's map slot is the one selected.
+					if (ui_slot_controller.ConnectedSetupSlotControllerFromMap == assignedSlot)
 					{
 						if (CurrentSelectedSlot == ui_slot_controller)
 						{

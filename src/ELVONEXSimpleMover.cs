@@ -44,12 +44,14 @@ public class ELVONEXSimpleMover : MonoBehaviour
 				IsDuringMovement = false;
 				RemainingTimeToMove = 0;
 				Vector3 newLocalPosition = DestPos;                
+				transform.position = newLocalPosition;
             }
 			else
 			{
 				float elapsedTime = TimeToMove - RemainingTimeToMove;
                 // Distance covered is v0*t + a*t*t/2 along the normalized direction.
                 Vector3 newLocalPosition = StartPos + Dir * (BeginSpeed * elapsedTime + Acceleration * elapsedTime * elapsedTime / 2);
+                transform.position = newLocalPosition;
             }
 		}
 	}

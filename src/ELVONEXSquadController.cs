@@ -7,6 +7,122 @@ using System.Linq;
 
 public partial class ELVONEXSquadController : MonoBehaviour {
 
+    #region Fields
+    public GameObject PersonPrefab = null;
+    public ELVONEX_SQUADTYPE SquadType = ELVONEX_SQUADTYPE.WARRIORS;
+    public bool ThisIsDragon = false;
+    public bool IsAttackBlocked = false;
+    public bool WatchTowerDistantAttacks = false;
+    public bool CanMeleeWithHis = false;
+    public ELVONEXSquadFlag SquadFlag = null;
+    public ELVONEXLineDrawer LineDrawer = null;
+    public Vector3 FlagPosOffset = Vector3.zero;
+    public float FlagAnimHeightPos = 0f;
+
+    [HideInInspector]
+    public ELVONEX_PLAYER Player = ELVONEX_PLAYER.NEUTRAL;
+    [HideInInspector]
+    public List<ELVONEXSquadPersonController> People = new List<ELVONEXSquadPersonController>();
+    [HideInInspector]
+    public List<ELVONEXSquadPersonController> InactivePeople = new List<ELVONEXSquadPersonController>();
+    [HideInInspector]
+    public int InitialPersonCount = 0;
+    [HideInInspector]
+    public int PeopleToSend = 0;
+    [HideInInspector]
+    public float PeopleHPSum = 0f;
+    [HideInInspector]
+    public float InactivePeopleHPSum = 0f;
+    [HideInInspector]
+    public float LastPeopleHPSum = 0f;
+    [HideInInspector]
+    public float LastInactivePeopleHPSum = 0f;
+    [HideInInspector]
+    public int LastPeopleCount = 0;
+    [HideInInspector]
+    public int LastInactivePeopleCount = 0;
+    [HideInInspector]
+    public int LastFlagId = 0;
+    [HideInInspector]
+    public List<Text> FlagTextElements = new List<Text>();
+    [HideInInspector]
+    public List<TextMesh> FlagTextMeshElements = new List<TextMesh>();
+    [HideInInspector]
+    public List<Text> TargetFlagTextElements = new List<Text>();
+    [HideInInspector]
+    public List<TextMesh> TargetFlagTextMeshElements = new List<TextMesh>();
+    [HideInInspector]
+    public bool EnemyIsDragon = false;
+    [HideInInspector]
+    public bool OtherIsMyDragon = false;
+    [HideInInspector]
+    public bool IsKilled = false;
+    [HideInInspector]
+    public ELVONEXTileController SquadTile = null;
+    [HideInInspector]
+    public ELVONEXTileController MyTile = null;
+    [HideInInspector]
+    public List<Vector3> Path = new List<Vector3>();
+    [HideInInspector]
+    public List<Vector3> MovementPath = new List<Vector3>();
+    [HideInInspector]
+    public bool DuringMovement = false;
+    [HideInInspector]
+    public float TimeOfMove = 0f;
+    [HideInInspector]
+    public bool IsJustReachTile = false;
+    [HideInInspector]
+    public int IsJustReachTileCount = 0;
+    [HideInInspector]
+    public float TimeSinceReachTile = 0f;
+    [HideInInspector]
+    public bool CanOffsetFlagBecauseTimeSinceReachTile = false;
+    [HideInInspector]
+    public bool WaitForSquad = false;
+    [HideInInspector]
+    public bool MovedOnSide = false;
+    [HideInInspector]
+    public Vector3 CurrentPosition = Vector3.zero;
+    [HideInInspector]
+    public Vector3 LookAtDir = Vector3.zero;
+    [HideInInspector]
+    public Vector3 AvargePeoplePosition = Vector3.zero;
+    [HideInInspector]
+    public bool DuringCombat = false;
+    [HideInInspector]
+    public bool IsDuringCombat = false;
+    [HideInInspector]
+    public bool IsResourcesExtracting = false;
+    [HideInInspector]
+    public bool IsSelected = false;
+    [HideInInspector]
+    public bool IsDuringControll = false;
+    [HideInInspector]
+    public GameObject TalkCloud = null;
+    [HideInInspector]
+    public ELVONEXSquadFlag MovementTargetSquadFlag = null;
+    [HideInInspector]
+    public int PrevShouldFlagBeOver = 0;
+    [HideInInspector]
+    public bool ShowTargetFlag = true;
+    [HideInInspector]
+    public bool JustCreatetNewTargetFlag = false;
+    [HideInInspector]
+    public List<ELVONEXLineDrawer.PathVertex> DrawPath = new List<ELVONEXLineDrawer.PathVertex>();
+    [HideInInspector]
+    public ELVONEXSquadDistantAttacks SourceDistantAttack = null;
+    [HideInInspector]
+    public ELVONEXSquadController ForcedDistantTargetSquad = null;
+    [HideInInspector]
+    public bool DistantAttackingForcedTargetSquadJustFinished = false;
+    [HideInInspector]
+    public ELVONEXSquadDistantAttacks AdditionalDistantAttack = null;
+    [HideInInspector]
+    public ELVONEXSquadController CurrentDistantTargetSquad = null;
+
+    // Frames an arrival on a new tile still counts as just reached.
+    private const int JustReachTileFrames = 2;
+    #endregion
     #region Pub Methods
 
     #region Enemy structure bounce attack
@@ -758,9 +874,200 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             }
         }
     }
+
+    public void SetPlayer(ELVONEX_PLAYER player) {
+        Player = player;
+        foreach (var person in People) {
+            person.SetPlayer(player);
+        }
+        foreach (var person in InactivePeople) {
+            person.SetPlayer(player);
+        }
+    }
+
+    /// <summary>
+    /// Creates count soldiers from PersonPrefab on the squad's position; each spreads itself inside
+    /// the tile as it wakes.
+    /// </summary>
+    public void IniPersonsByCount(int count) {
+        InitialPersonCount = count;
+        for (int i = 0; i < count; ++i) {
+            GameObject personObject = Instantiate(PersonPrefab, transform.position, Quaternion.identity) as GameObject;
+            ELVONEXSquadPersonController person = personObject.GetComponent<ELVONEXSquadPersonController>();
+            person.MySquad = this;
+            person.SetPlayer(Player);
+            People.Add(person);
+        }
+        UpdateHPSum();
+    }
+
+    public void UpdateHPSum() {
+        PeopleHPSum = 0f;
+        foreach (var person in People) {
+            PeopleHPSum += person.HPFracture;
+        }
+        InactivePeopleHPSum = 0f;
+        foreach (var person in InactivePeople) {
+            InactivePeopleHPSum += person.HPFracture;
+        }
+    }
+
+    /// <summary>
+    /// The path is blocked while a living enemy squad stands on its next tile.
+    /// </summary>
+    public bool IsUnderBlocking() {
+        if (Path.Count <= 0) {
+            return false;
+        }
+        ELVONEXTileController next_tile = ELVONEXWorldController.Get().GetTileControllerAt(Path[0]);
+        if (next_tile) {
+            foreach (var squad in next_tile.SquadsList) {
+                if (squad && squad != this && squad.Player != Player && !squad.IsKilled) {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    public void RemoveTargetFlag() {
+        if (MovementTargetSquadFlag) {
+            Destroy(MovementTargetSquadFlag.gameObject);
+            MovementTargetSquadFlag = null;
+        }
+        MovementPath.Clear();
+        DrawPath.Clear();
+        if (LineDrawer) {
+            LineDrawer.SetPath(DrawPath);
+        }
+    }
     #endregion
 
     #region Priv Methods
+    void Awake() {
+        ELVONEXWorldController.Get().AllSquads.Add(this);
+    }
 
+    void OnDestroy() {
+        if (ELVONEXWorldController.Get()) {
+            ELVONEXWorldController.Get().AllSquads.Remove(this);
+        }
+        if (SquadTile) {
+            SquadTile.SquadsList.Remove(this);
+        }
+    }
+
+    /// <summary>
+    /// Runs the squad each frame: follows its tile, sorts its soldiers into People (active) and
+    /// InactivePeople (walking, not yet active), ticks the living ones, whose own Update stays off
+    /// after their Start, keeps the HP sums and positions, and redraws and places the banners.
+    /// </summary>
+    void Update() {
+        ELVONEXTileController tile = ELVONEXWorldController.Get().GetTileControllerAt(transform.position);
+        IsJustReachTile = tile != SquadTile;
+        if (IsJustReachTile) {
+            if (SquadTile) {
+                SquadTile.SquadsList.Remove(this);
+            }
+            SquadTile = tile;
+            SquadTile.SquadsList.Add(this);
+            TimeSinceReachTile = 0f;
+            IsJustReachTileCount = JustReachTileFrames;
+        } else {
+            TimeSinceReachTile += Time.deltaTime;
+            if (IsJustReachTileCount > 0) {
+                --IsJustReachTileCount;
+            }
+        }
+
+        // The dead leave the squad; SetIsDie turns their own updates back on.
+        bool lost_people = false;
+        for (int i = People.Count - 1; i >= 0; --i) {
+            ELVONEXSquadPersonController person = People[i];
+            if (!person || person.IsDie) {
+                People.RemoveAt(i);
+                lost_people = true;
+            } else if (!person.IsActive) {
+                People.RemoveAt(i);
+                InactivePeople.Add(person);
+            }
+        }
+        for (int i = InactivePeople.Count - 1; i >= 0; --i) {
+            ELVONEXSquadPersonController person = InactivePeople[i];
+            if (!person || person.IsDie) {
+                InactivePeople.RemoveAt(i);
+                lost_people = true;
+            } else if (person.IsActive) {
+                InactivePeople.RemoveAt(i);
+                People.Add(person);
+            }
+        }
+        if (lost_people && People.Count + InactivePeople.Count <= 0) {
+            IsKilled = true;
+        }
+
+        // A soldier still enabled has not run its Start yet, so the engine updates it.
+        DuringMovement = false;
+        IsDuringCombat = false;
+        Vector3 people_sum = Vector3.zero;
+        foreach (var person in People) {
+            if (!person.enabled) {
+                person.Tick();
+                person.UpdatePerson();
+            }
+            DuringMovement |= person.DuringMovement;
+            IsDuringCombat |= person.InCombat;
+            people_sum += person.transform.position;
+        }
+        CurrentPosition = People.Count > 0 ? people_sum * (1f / People.Count) : transform.position;
+        foreach (var person in InactivePeople) {
+            if (!person.enabled) {
+                person.Tick();
+                person.UpdatePerson();
+            }
+            DuringMovement |= person.DuringMovement;
+            people_sum += person.transform.position;
+        }
+        int people_count = People.Count + InactivePeople.Count;
+        AvargePeoplePosition = people_count > 0 ? people_sum * (1f / people_count) : transform.position;
+        UpdateHPSum();
+
+        // The banner goes by the tile the troops are on, which differs from SquadTile while they walk.
+        MyTile = ELVONEXWorldController.Get().GetTileControllerAt(AvargePeoplePosition);
+        if (!MyTile) {
+            MyTile = SquadTile;
+        }
+        if (Path.Count > 0) {
+            LookAtDir = (Path[0] - transform.position).normalized;
+        }
+
+        if (SquadFlag) {
+            SquadFlag.MySquad = this;
+            SquadFlag.TileUnder = MyTile;
+        }
+        if (MovementTargetSquadFlag) {
+            MovementTargetSquadFlag.MySquad = this;
+        }
+        UpdateFlagText();
+        UpdateTargetFlagText();
+        UpdateFlagsPositions();
+        if (MovementTargetSquadFlag && !ShowTargetFlag) {
+            MovementTargetSquadFlag.SetVisible(false);
+        }
+        JustCreatetNewTargetFlag = false;
+    }
+
+    void LateUpdate() {
+        foreach (var person in People) {
+            if (!person.enabled) {
+                person.LateUpdatePerson();
+            }
+        }
+        foreach (var person in InactivePeople) {
+            if (!person.enabled) {
+                person.LateUpdatePerson();
+            }
+        }
+    }
     #endregion
 }

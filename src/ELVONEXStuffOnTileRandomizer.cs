@@ -93,14 +93,14 @@ public class ELVONEXStuffOnTileRandomizer : MonoBehaviour
 			// sequence.
 			Random.seed = (int)(Time.realtimeSinceStartup * 10000.0f + this.GetHashCode());
 			
-			AllTypedTilesList.Sort(
-				(a, b) =>
-				{
-					// The comparer returns a random order each call, so the sort is used only as a
-					// shuffle.
-					return 1 - 2 * Random.Range(0, 2);
-				}
-				);
+			// Shuffle in place: each tile swaps with a random one at or before it.
+			for (int i = AllTypedTilesList.Count - 1; i > 0; i--)
+			{
+				int j = Random.Range(0, i + 1);
+				ELVONEXTileController TempSwapTile = AllTypedTilesList[i];
+				AllTypedTilesList[i] = AllTypedTilesList[j];
+				AllTypedTilesList[j] = TempSwapTile;
+			}
 			
 			// Each pass lowers the spacing: with BreakCounter 2, own items need more than 2.5
 			// units between them and other randomizers' items more than 2.1; at 0 only the same

@@ -121,4 +121,48 @@ public partial class ELVONEXWaterRender : MonoBehaviour {
             }
         }
     }
+    /// <summary>
+    /// Before the reflection render, each mirror sprite is shown, flipped about the bottom edge of
+    /// its tile (where the water below begins; its own y without a tile) and its order shifted by
+    /// the move, 1000 per unit as the sorters count. After it, every one is put back as it was.
+    /// </summary>
+    public void UpdateObjectsForWaterRender(bool beforeMirrorRender) {
+        if (beforeMirrorRender) {
+            MirrorObjectStates.Clear();
+            foreach (SpriteToMirrorSet Set in AllSpritesToMirror) {
+                if (Set.SpriteRend == null) { continue; }
+                MirrorObjectState State = new MirrorObjectState();
+                State.MySpriteToMirrorSet = Set;
+                State.Position = Set.SpriteRend.transform.position;
+                State.SortOrder = Set.SpriteRend.sortingOrder;
+                State.IsSpriteEnabled = Set.SpriteRend.enabled;
+                MirrorObjectStates.Add(State);
+
+                float MirrorLineY = State.Position.y;
+                if (Set.Sorter && Set.Sorter.TileUnder) {
+                    MirrorLineY = Set.Sorter.TileUnder.SpritePosition.y - 0.5f;
+                }
+                Vector3 MirrorPosition = State.Position;
+                MirrorPosition.y = 2.0f * MirrorLineY - State.Position.y;
+                Set.SpriteRend.transform.position = MirrorPosition;
+                FlipY(Set.SpriteRend.transform);
+                Set.SpriteRend.sortingOrder += (int)((State.Position.y - MirrorPosition.y) * 1000);
+                Set.SpriteRend.enabled = true;
+            }
+        } else {
+            foreach (MirrorObjectState State in MirrorObjectStates) {
+                SpriteRenderer SpriteRend = State.MySpriteToMirrorSet.SpriteRend;
+                FlipY(SpriteRend.transform);
+                SpriteRend.transform.position = State.Position;
+                SpriteRend.sortingOrder = State.SortOrder;
+                SpriteRend.enabled = State.IsSpriteEnabled;
+            }
+            MirrorObjectStates.Clear();
+        }
+    }
+    void FlipY(Transform target) {
+        Vector3 Scale = target.localScale;
+        Scale.y = -Scale.y;
+        target.localScale = Scale;
+    }
 }

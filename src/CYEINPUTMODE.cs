@@ -1,0 +1,7 @@
+public enum CYEINPUTMODE {
+    GAME,
+    SETUPPHASE,
+    ITEMS,
+    MAIN_MENU,
+    NONE
+}

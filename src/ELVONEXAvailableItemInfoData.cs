@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ELVONEXAvailableItemInfoData {
+	public GameObject ItemPrefab;
+	public int BeginQuantity;
+}

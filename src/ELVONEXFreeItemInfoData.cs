@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ELVONEXFreeItemInfoData {
+	public GameObject ItemPrefab;
+	public int QuantityToAdd;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ELVONEXItem : MonoBehaviour {
+	public string NameID = string.Empty;
+	public int MaxQuantityToUsePerBattle = 1;
+	public Sprite ItemBigSprite;
+}

@@ -1,0 +1,6 @@
+public class ELVONEXShopItemState
+{
+    public string NameID = string.Empty;
+    public bool IsFreshDelivery = false;
+    public int AvailableQuantity = 0;
+}

@@ -1,0 +1,6 @@
+public enum ELVONEX_PLAYER {
+    NONE,
+    NEUTRAL,
+    PLAYER1,
+    PLAYER2
+}

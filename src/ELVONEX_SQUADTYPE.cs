@@ -1,0 +1,5 @@
+public enum ELVONEX_SQUADTYPE {
+    WARRIORS,
+    ARCHERS,
+    WORKERS
+}
