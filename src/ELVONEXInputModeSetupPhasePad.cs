@@ -9,12 +9,9 @@ public class ELVONEXInputModeSetupPhasePad : ELVONEXInputModeSetupPhase {
 
 		pad.UpdateVirtualCursorPosition();
 
-		// A clicks on the map only where the shown cursor points.
-		bool shown = pad.PadCursor && pad.PadCursor.GetActive();
-
 		HandClick( Camera.main.ScreenToWorldPoint( pad.SnappedCursorPosition ),
-		           shown && pad.GetButtonDown( ELVONEXPadController.PAD_BUTTON.A ),
-		           shown && pad.GetButton( ELVONEXPadController.PAD_BUTTON.A ),
-		           shown && pad.GetButtonUp( ELVONEXPadController.PAD_BUTTON.A ) );
+		           pad.GetButtonDown( ELVONEXPadController.PAD_BUTTON.A ),
+		           pad.GetButton( ELVONEXPadController.PAD_BUTTON.A ),
+		           pad.GetButtonUp( ELVONEXPadController.PAD_BUTTON.A ) );
 	}
 }

@@ -71,10 +71,6 @@ public class ELVONEXSetupPhaseButtonsController : MonoBehaviour {
 		if (MyInventoryItemController) {
 			MyInventoryItemController.SetCount(quantity);
 		}
-		ELVONEXMainSetupPhaseController setup = ELVONEXMainSetupPhaseController.Get();
-		if ((setup) && (setup.CurrentSelectedSlot == this)) {
-			setup.UpdateChoosenNumber(quantity);
-		}
 	}
 
 	public void SetName(string name) {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The story map: gives its battle markers (children, shown or not) their tiles, tracks how far
-/// right the shown map reaches, and scrolls the camera to TargetPosX.
+/// right the shown map reaches, and scrolls the camera rig to TargetPosX.
 /// </summary>
 public class ELVONEXStoryMapController : MonoBehaviour
 {
@@ -54,19 +54,20 @@ public class ELVONEXStoryMapController : MonoBehaviour
 		
 		if (TargetPosX != -666.0f)
 		{
-			// The camera eases toward the target and stops there, which ends the fresh target.
-			ELVONEXCameraController MainCamera = ELVONEXWorldController.Get().MainCamera;
-			float Distance = TargetPosX - MainCamera.transform.position.x;
+			// The camera eases toward centring the target and stops there, which ends the fresh
+			// target.
+			Transform MainCamera = ELVONEXWorldController.Get().MainCamera.transform;
+			float Distance = TargetPosX - MainCamera.position.x;
 			if (Mathf.Abs(Distance) < 0.01f)
 			{
-				MainCamera.OffsetPosition.x += Distance;
 				TargetPosX = -666.0f;
 				IsSomeFreshTarget = false;
 			}
 			else
 			{
-				MainCamera.OffsetPosition.x += Distance * Mathf.Clamp(Time.deltaTime * 5.0f, 0.0f, 1.0f);
+				Distance *= Mathf.Clamp(Time.deltaTime * 5.0f, 0.0f, 1.0f);
 			}
+			MainCamera.position += new Vector3(Distance, 0.0f, 0.0f);
 		}
 	}
 }

@@ -88,7 +88,7 @@ public class PadTests {
 	}
 
 	static Vector2 CursorTile(GameObject cursor) {
-		Vector3 w = Camera.main.ScreenToWorldPoint(cursor.transform.position) + ELVONEXWorldController.Get().MainCamera.OffsetPosition;
+		Vector3 w = Camera.main.ScreenToWorldPoint(cursor.transform.position);
 		return new Vector2(Mathf.RoundToInt(w.x), Mathf.RoundToInt(w.y));
 	}
 
@@ -402,14 +402,21 @@ public class PadTests {
 		sm.PausePanel = Obj("Pause", false, ui);
 		sm.BattlePanel = Obj("BattlePanel", false, ui);
 		world.StoryMapController.CurrentSquad = Squad(1, 0);
+		GameObject battle = new GameObject("Battle");
+		battle.transform.position = new Vector3(12f, 0f, 0f);
+		battle.transform.SetParent(world.transform);
+		battle.AddComponent<ELVONEXStoryMapBattleController>();
 		ELVONEXPadController pad = Pad();
 		Frames(4);
 		Axis("LS X Axis", -1f);
 		Axis("LS X Axis", -1f);
 		Assert.Equal(new Vector2(0, 0), CursorTile(sm.PadCursor));
 		Assert.Equal(-666f, world.StoryMapController.TargetPosX);
+		for (int i = 0; i < 7; i++) Axis("LS X Axis", 1f);
+		Assert.Equal(new Vector2(7, 0), CursorTile(sm.PadCursor));
+		Assert.Equal(0f, Camera.main.transform.position.x);
 		for (int i = 0; i < 12; i++) Axis("LS X Axis", 1f);
-		Assert.True(world.MainCamera.OffsetPosition.x > 0.5f);
-		Assert.Equal(new Vector2(12, 0), CursorTile(sm.PadCursor));
+		Assert.True(Camera.main.transform.position.x > 5f);
+		Assert.Equal(new Vector2(13, 0), CursorTile(sm.PadCursor));
 	}
 }
