@@ -82,6 +82,7 @@ public class ELVONEXIngameUI : MonoBehaviour {
 
 	public void HidePrepareSlpash() {
 		PrepareSplash.SetActive( false );
+		ShowUsedPadCursors();
 	}
 
 	// The splash stays up until it has been shown for PrepareSplashLockTime.
@@ -120,10 +121,13 @@ public class ELVONEXIngameUI : MonoBehaviour {
 		PausePanel.SetActive( active );
 	}
 
-	// The pause hid the pad cursors; those of pads still in use come back with the game.
 	public void OnIngameMenuHide() {
 		Time.timeScale = ELVONEXMainConfig.Get().GameplaySettings.GameSpeed;
+		ShowUsedPadCursors();
+	}
 
+	// The pause and the setup phase hid the pad cursors; those of pads still in use come back with the game.
+	void ShowUsedPadCursors() {
 		if ( TimeToHideP1PadCursor > 0.0f && P1PadCursor ) {
 			P1PadCursor.SetActive( true );
 		}

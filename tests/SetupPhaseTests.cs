@@ -309,6 +309,8 @@ public class SetupPhaseTests
 		Assert.True(s.Ui.FasterButton.activeInHierarchy);
 		Assert.False(s.Ui.ExitButton.activeInHierarchy);
 		Assert.False(s.Ui.SetupPhasePanel.activeInHierarchy);
+		// The pad's cursor, hidden while the setup phase held the game, comes back with the battle.
+		Assert.True(s.Ui.P1PadCursor.activeInHierarchy);
 	}
 
 	[Fact]

@@ -22,12 +22,18 @@ namespace UnityEngine
 		internal void DestroyComponent()
 		{
 			if (m_Destroyed) return;
+			SendDestroy();
+			m_Destroyed = true;
+		}
+
+		// OnDisable and OnDestroy; a whole object's components all get theirs before any is gone.
+		internal void SendDestroy()
+		{
 			Behaviour b = this as Behaviour;
 			if (b != null) {
 				if (b.m_EnabledSent) { b.m_EnabledSent = false; b.SendEnabled(false); }
 				if (b.m_Awoken && this is MonoBehaviour) Messages.Invoke(this, "OnDestroy", null, false);
 			}
-			m_Destroyed = true;
 		}
 	}
 

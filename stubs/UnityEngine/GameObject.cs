@@ -160,8 +160,11 @@ namespace UnityEngine
 					if (b != null && b.m_EnabledSent) { b.m_EnabledSent = false; b.SendEnabled(false); }
 				}
 			foreach (GameObject go in tree)
-				foreach (Component c in go.m_Components.ToArray()) c.DestroyComponent();
-			foreach (GameObject go in tree) go.m_Destroyed = true;
+				foreach (Component c in go.m_Components.ToArray()) if (!c.m_Destroyed) c.SendDestroy();
+			foreach (GameObject go in tree) {
+				foreach (Component c in go.m_Components) c.m_Destroyed = true;
+				go.m_Destroyed = true;
+			}
 			Transform tr = transform;
 			if (tr.m_Parent != null) { tr.m_Parent.m_Children.Remove(tr); tr.m_Parent = null; }
 		}
