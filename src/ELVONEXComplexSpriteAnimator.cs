@@ -97,7 +97,7 @@ public class ELVONEXComplexSpriteAnimator : MonoBehaviour {
 
     void ShowFrame() {
         if (!Rend) {
-            // The person's Awake may start an animation before this component's own Awake.
+            // The person's Awake may start an animation before anything has set Rend.
             Rend = GetComponent<SpriteRenderer>();
         }
         Rend.sprite = CurrentSet.Frames[FrameIndex];

@@ -5,7 +5,7 @@ using UnityEngine;
 /// ReleaseSlots spawns here when the battle starts.
 /// </summary>
 public class ELVONEXSetupSlotController : MonoBehaviour {
-	// The choice-box category offered for this marker while it is empty.
+	// The choice-box category offered when this marker's UI slot is selected.
 	public string GoodsCategory = "squads_category";
 
 	[HideInInspector]
