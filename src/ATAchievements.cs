@@ -5,10 +5,10 @@ public class ATAchievements
 	[Serializable]
 	public class Achievement
 	{
-		public string id;
+		public string Id;
 		public int CurrentSteps;
 		public int TotalSteps = 1;
-		public bool revealed;
-		public bool unlocked;
+		public bool Revealed;
+		public bool Unlocked;
 	}
 }

@@ -13,7 +13,7 @@ public class ATFakeSarver : MonoBehaviour
 	{
 		foreach (ATAchievements.Achievement achievement in Achievements)
 		{
-			if (achievement.id == id)
+			if (achievement.Id == id)
 				return achievement;
 		}
 		return null;
@@ -34,13 +34,13 @@ public class ATFakeSarver : MonoBehaviour
 	{
 		ATAchievements.Achievement achievement = GetAchievement(id);
 		if (achievement != null)
-			achievement.revealed = true;
+			achievement.Revealed = true;
 	}
 	public void UnlockAchievement(string id)
 	{
 		ATAchievements.Achievement achievement = GetAchievement(id);
 		if (achievement != null)
-			achievement.revealed = achievement.unlocked = true;
+			achievement.Revealed = achievement.Unlocked = true;
 	}
 	
 	// Steps stop at TotalSteps, and reaching it unlocks the achievement.
@@ -48,6 +48,6 @@ public class ATFakeSarver : MonoBehaviour
 	{
 		achievement.CurrentSteps = Mathf.Min(numSteps, achievement.TotalSteps);
 		if (achievement.CurrentSteps >= achievement.TotalSteps)
-			achievement.revealed = achievement.unlocked = true;
+			achievement.Revealed = achievement.Unlocked = true;
 	}
 }

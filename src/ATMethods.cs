@@ -22,7 +22,7 @@ public class ATMethods : MonoBehaviour
 	{
 		foreach (ATAchievements.Achievement achievement in GetAllAchievements())
 		{
-			if (achievement.id == id)
+			if (achievement.Id == id)
 				return achievement;
 		}
 		return null;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.IO;
-using System.Text.Json;
 
 /// <summary>
 /// Holds the save: the game state and the current campaign. It loads the save file when it wakes
@@ -16,7 +15,6 @@ public class ELVONEXGameStateController : MonoBehaviour
 
 	static ELVONEXGameStateController Instance;
 	const string SaveFileName = "GameState.json";
-	static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 
 	[HideInInspector] public ELVONEXGameState GameState = new ELVONEXGameState ();
 	[HideInInspector] public ELVONEXCampaignState CurrentCampaign = new ELVONEXCampaignState ();
@@ -45,7 +43,7 @@ public class ELVONEXGameStateController : MonoBehaviour
 	void LoadState ()
 	{
 		if (File.Exists (SavePath ())) {
-			SaveData data = JsonSerializer.Deserialize<SaveData> (File.ReadAllText (SavePath ()), JsonOptions);
+			SaveData data = JsonUtility.FromJson<SaveData> (File.ReadAllText (SavePath ()));
 			GameState = data.GameState;
 			CurrentCampaign = data.CurrentCampaign;
 		}
@@ -57,6 +55,6 @@ public class ELVONEXGameStateController : MonoBehaviour
 		data.GameState = GameState;
 		data.CurrentCampaign = CurrentCampaign;
 		Directory.CreateDirectory (Application.persistentDataPath);
-		File.WriteAllText (SavePath (), JsonSerializer.Serialize (data, JsonOptions));
+		File.WriteAllText (SavePath (), JsonUtility.ToJson (data, true));
 	}
 }

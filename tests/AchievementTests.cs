@@ -8,7 +8,7 @@ public class AchievementTests
     static ATAchievements.Achievement Ach(string id, int total)
     {
         ATAchievements.Achievement a = new ATAchievements.Achievement();
-        a.id = id;
+        a.Id = id;
         a.TotalSteps = total;
         return a;
     }
@@ -36,10 +36,10 @@ public class AchievementTests
         Assert.Equal(3, methods.GetAllAchievements().Count);
         Assert.Null(methods.GetAchievement("nobody"));
         Assert.Equal(3, methods.GetAchievement("slayer").CurrentSteps);
-        Assert.False(methods.GetAchievement("slayer").unlocked);
+        Assert.False(methods.GetAchievement("slayer").Unlocked);
         Assert.Equal(5, methods.GetAchievement("brewer").CurrentSteps);
-        Assert.True(methods.GetAchievement("brewer").unlocked);
-        Assert.True(methods.GetAchievement("secret").revealed && methods.GetAchievement("secret").unlocked);
+        Assert.True(methods.GetAchievement("brewer").Unlocked);
+        Assert.True(methods.GetAchievement("secret").Revealed && methods.GetAchievement("secret").Unlocked);
         Assert.Equal(new List<(string, double)> { ("slayer", 25), ("brewer", 100), ("secret", 100) }, Social.Reported);
         Assert.Equal(1, Social.AchievementsUIShown);
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity 5's Screen, Application, Cursor, Resources, Debug, Gizmos, Social and the inspector attributes: plain state, records for the host.
+// Stand-in for Unity 5's Screen, Application, Cursor, Resources, Debug, Gizmos, Social, JsonUtility and the inspector attributes: plain state, records for the host.
 using System;
 using System.Collections.Generic;
 
@@ -103,6 +103,15 @@ namespace UnityEngine
 			if (callback != null) callback(true);
 		}
 		public static void ShowAchievementsUI() { AchievementsUIShown++; }
+	}
+
+	// Unity's JsonUtility: public fields, handed on to System.Text.Json.
+	public static class JsonUtility
+	{
+		static readonly System.Text.Json.JsonSerializerOptions s_Options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+		static readonly System.Text.Json.JsonSerializerOptions s_Pretty = new System.Text.Json.JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
+		public static string ToJson(object obj, bool prettyPrint) { return System.Text.Json.JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_Pretty : s_Options); }
+		public static T FromJson<T>(string json) { return System.Text.Json.JsonSerializer.Deserialize<T>(json, s_Options); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
