@@ -75,6 +75,7 @@ public class SetupPhaseTests
 		cam.transform.position = new Vector3(0f, 0f, -10f);
 		cam.AddComponent<Camera>();
 		Host.SetTag(cam, "MainCamera");
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
 		GameObject holder = Obj("Prefabs", null, false);
 		s.Knights = Prefab(holder, "Knights");
@@ -158,14 +159,12 @@ public class SetupPhaseTests
 		msp.SetupPhaseDescription = Obj("Description", panel);
 		msp.SlotContainer = Obj("Slots", panel);
 		msp.UI_SlotPrefab = Obj("Slot", msp.SlotContainer);
-		msp.UI_SlotPrefab.AddComponent<Button>();
-		msp.UI_SlotPrefab.AddComponent<ELVONEXSetupPhaseButtonsController>();
+		msp.UI_SlotPrefab.AddComponent<Button>().onClick.AddListener(msp.UI_SlotPrefab.AddComponent<ELVONEXSetupPhaseButtonsController>().OnClick);
 		msp.ChoiceBox = Obj("ChoiceBox", panel);
 		msp.CB_Header = Obj("Header", msp.ChoiceBox).AddComponent<Text>();
 		msp.SetupsInInventory = Obj("Goods", msp.ChoiceBox);
 		msp.CB_ItemBoxPrefab = Obj("Good", msp.SetupsInInventory);
-		msp.CB_ItemBoxPrefab.AddComponent<Button>();
-		msp.CB_ItemBoxPrefab.AddComponent<ELVONEXMySetupController>();
+		msp.CB_ItemBoxPrefab.AddComponent<Button>().onClick.AddListener(msp.CB_ItemBoxPrefab.AddComponent<ELVONEXMySetupController>().OnClick);
 		msp.CB_InfoBar = Obj("Info", msp.ChoiceBox);
 		msp.IB_ChoosenName = Obj("Name", msp.CB_InfoBar).AddComponent<Text>();
 		msp.CB_AmountBar = Obj("Amount", msp.ChoiceBox);
@@ -204,13 +203,13 @@ public class SetupPhaseTests
 		return null;
 	}
 
-	// A click on the marker's UI slot, then on the good in the choice box.
+	// Pad A on the marker's UI slot, then on the good in the choice box: copies of prefabs whose own wiring clicks them.
 	static void Pick(Scene s, int marker, GameObject prefab)
 	{
-		Slot(s, marker).OnClick();
-		Run(1);
-		Box(s, prefab).OnClick();
-		Run(1);
+		Slot(s, marker).GetComponent<Button>().Select();
+		Press(s.Pad.InputPrefix + s.Pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
+		Box(s, prefab).GetComponent<Button>().Select();
+		Press(s.Pad.InputPrefix + s.Pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
 	}
 
 	static ELVONEXSquadController SquadAt(Scene s, float x)
@@ -234,6 +233,19 @@ public class SetupPhaseTests
 		Assert.Equal(new[] { 0, 3, 1 }, s.Bar.AvailableItemsInBattle.ConvertAll(i => i.BeginQuantity).ToArray());
 		s.Ui.HidePrepareSlpash();
 
+		// A click on the tower marker's tile through the pad's setup-phase mode, then A on the good the box focuses.
+		s.Pad.SetVirtualCursorPosition(Camera.main.WorldToScreenPoint(new Vector3(1f, 0f, 0f)));
+		Press(s.Pad.InputPrefix + s.Pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
+		Assert.Same(Slot(s, 1), s.Msp.CurrentSelectedSlot);
+		Assert.True(s.Markers[1].isSelected);
+		Assert.True(s.Msp.ChoiceBox.activeInHierarchy);
+		Assert.Equal(new List<GameObject> { s.Tower }, Offered(s));
+		Press(s.Pad.InputPrefix + s.Pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
+		Assert.Same(s.Tower, s.Markers[1].GetAssignedPrefab());
+		Assert.Equal(1, s.Markers[1].GetQuantity());
+
+		Press("Cancel");
+		Assert.Null(s.Msp.CurrentSelectedSlot);
 		Pick(s, 0, s.Knights);
 		Assert.True(s.Msp.ChoiceBox.activeInHierarchy);
 		Assert.Equal(new List<GameObject> { s.Knights }, Offered(s));
@@ -243,19 +255,6 @@ public class SetupPhaseTests
 		s.Msp.DecreaseOnClick();
 		Assert.Equal(5, s.Markers[0].GetQuantity());
 		Assert.Equal(7, Box(s, s.Knights).AvailableCount);
-
-		// Cancel, then a click on the tower marker's tile through the pad's setup-phase mode.
-		Press("Cancel");
-		Assert.Null(s.Msp.CurrentSelectedSlot);
-		s.Pad.SetVirtualCursorPosition(Camera.main.WorldToScreenPoint(new Vector3(1f, 0f, 0f)));
-		Press(s.Pad.InputPrefix + s.Pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
-		Assert.Same(Slot(s, 1), s.Msp.CurrentSelectedSlot);
-		Assert.True(s.Markers[1].isSelected);
-		Assert.True(s.Msp.ChoiceBox.activeInHierarchy);
-		Assert.Equal(new List<GameObject> { s.Tower }, Offered(s));
-		Box(s, s.Tower).OnClick();
-		Assert.Same(s.Tower, s.Markers[1].GetAssignedPrefab());
-		Assert.Equal(1, s.Markers[1].GetQuantity());
 	}
 
 	[Fact]

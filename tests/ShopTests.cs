@@ -154,7 +154,7 @@ public class ShopTests : IDisposable
         }
         UI.ItemsPanel = Node("ItemsPanel", Map.ShopPanel);
         UI.ItemButtonPrefab = Node("ItemButton", UI.ItemsPanel);
-        UI.ItemButtonPrefab.AddComponent<ELVONEXShopButton>();
+        UI.ItemButtonPrefab.AddComponent<Button>().onClick.AddListener(UI.ItemButtonPrefab.AddComponent<ELVONEXShopButton>().OnClick);
         Node("ActiveSet", UI.ItemButtonPrefab);
         Add<Text>("ItemName", UI.ItemButtonPrefab);
         Add<Text>("ItemAmount", UI.ItemButtonPrefab);
@@ -249,7 +249,10 @@ public class ShopTests : IDisposable
         Assert.Equal("Weapons Beasts*", Tabs());
         Assert.Equal("Dragon x0 dragon_icon !;", Items());
 
-        Shown(UI.ItemsPanel, UI.ItemButtonPrefab)[0].GetComponent<ELVONEXShopButton>().OnClick();
+        // Pad A on the selected item button, a copy of the prefab that the prefab's own wiring clicks.
+        Input.SetButton(pad.InputPrefix + pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A), true);
+        Host.Frame(0.1f);
+        Input.SetButton(pad.InputPrefix + pad.GetButtonString(ELVONEXPadController.PAD_BUTTON.A), false);
         Host.Frame(0.1f);
         Assert.True(UI.BuyingPanel.GetActive());
         Assert.Equal("Dragon", UI.BuyingPanel.transform.Find("ItemName").GetComponent<Text>().text);

@@ -163,8 +163,15 @@ namespace UnityEngine
 			if (v == null) return true;
 			Object o = v as Object;
 			if (o != null) { Object c; if (map.TryGetValue(o, out c)) result = c; return true; }
+			Delegate d = v as Delegate;
+			if (d != null) {
+				// A listener on an object inside the copy is pointed at its counterpart, as Unity does.
+				Object target = d.Target as Object, c;
+				if (target != null && map.TryGetValue(target, out c)) result = Delegate.CreateDelegate(d.GetType(), c, d.Method);
+				return true;
+			}
 			Type t = v.GetType();
-			if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate || depth > 7) return true;
+			if (t.IsPrimitive || t.IsEnum || v is string || depth > 7) return true;
 			if (t.IsArray) {
 				Array a = (Array)v, b = Array.CreateInstance(t.GetElementType(), a.Length);
 				for (int i = 0; i < a.Length; i++) { object e; if (CopyValue(a.GetValue(i), t.GetElementType(), engine, map, depth + 1, out e)) b.SetValue(e, i); }
