@@ -198,7 +198,7 @@ public static class Program
 			typeof(ELVONEXIngameUI).GetField(name).SetValue(ui, Obj(name, canvas, name == "GamePanel" || name == "SetupPhasePanel"));
 		}
 		ui.PauseButton = Obj("PauseButton", ui.GamePanel);
-		ui.PauseButton.AddComponent<Button>().onClick.AddListener(() => { ui.SetPausePanelActive(true); ui.SetGamePanelActive(false); Time.timeScale = 0f; });
+		ui.PauseButton.AddComponent<Button>().onClick.AddListener(ui.OnIngameMenuShow);
 		ui.ItemsControllerForPlayer1 = Obj("Bar1", canvas).AddComponent<ELVONEXItemsController>();
 		ui.ItemsControllerForPlayer2 = Obj("Bar2", canvas).AddComponent<ELVONEXItemsController>();
 		canvas.SetActive(true);

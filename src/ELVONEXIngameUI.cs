@@ -121,6 +121,12 @@ public class ELVONEXIngameUI : MonoBehaviour {
 		PausePanel.SetActive( active );
 	}
 
+	public void OnIngameMenuShow() {
+		SetPausePanelActive( true );
+		SetGamePanelActive( false );
+		Time.timeScale = 0.0f;
+	}
+
 	public void OnIngameMenuHide() {
 		Time.timeScale = ELVONEXMainConfig.Get().GameplaySettings.GameSpeed;
 		ShowUsedPadCursors();

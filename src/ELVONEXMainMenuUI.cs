@@ -32,6 +32,12 @@ public class ELVONEXMainMenuUI : MonoBehaviour {
 		return button ? button.gameObject : null;
 	}
 
+	public void OnOpenPanelButtonClick( GameObject panel ) {
+		CurrentPanel.SetActive( false );
+		panel.SetActive( true );
+		CurrentPanel = panel;
+	}
+
 	// Back closes the credits, else returns from a sub-panel to the main panel.
 	public void OnBackButtonClick() {
 		if ( IsCreditsPanelActive() ) {

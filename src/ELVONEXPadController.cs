@@ -1225,14 +1225,6 @@ public class ELVONEXPadController : ELVONEXInputController {
 						}
 					}
 				}
-
-				if ( EventSystem.current && EventSystem.current.currentSelectedGameObject ) {
-					Button button = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-					
-					if ( button != null && button.gameObject.activeInHierarchy && button.enabled && button.interactable && ELVONEXWorldController.Get() != null && GetButtonDown( PAD_BUTTON.A ) ) {
-						button.onClick.Invoke();
-					}
-				}
 			}
 			
 			if ( selLeft || selRight || selUp || selDown ) {

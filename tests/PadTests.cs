@@ -157,7 +157,7 @@ public class PadTests {
 		menu.MCBP_NextBattleButton = Btn("Next", menu.MultiChooseBattlePanel, 100f, 50f);
 		menu.CreditsPanel = Obj("Credits", false, canvas);
 		menu.PadCursor = Obj("MenuCursor", true, canvas);
-		battles.onClick.AddListener(() => { menu.MainPanel.SetActive(false); menu.MultiChooseBattlePanel.SetActive(true); menu.CurrentPanel = menu.MultiChooseBattlePanel; });
+		battles.onClick.AddListener(() => menu.OnOpenPanelButtonClick(menu.MultiChooseBattlePanel));
 		GameObject box = Obj("Box", false, canvas);
 		ELVONEXGenericMessageBox msg = box.AddComponent<ELVONEXGenericMessageBox>();
 		msg.YesButton = Btn("Yes", box, 0f, -50f);
@@ -171,6 +171,7 @@ public class PadTests {
 		Assert.Equal(100f, menu.PadCursor.transform.position.x);
 		Press("A");
 		Assert.Same(menu.MultiChooseBattlePanel, menu.CurrentPanel);
+		Assert.Equal("Prev", Selected());
 		Press("RB");
 		Press("B");
 		Assert.Same(menu.MainPanel, menu.CurrentPanel);
@@ -271,13 +272,14 @@ public class PadTests {
 		Host.Reset();
 		World(false, -1, 1);
 		ELVONEXIngameUI ig = IngameUI();
-		ig.PauseButton.GetComponent<Button>().onClick.AddListener(() => { ig.SetPausePanelActive(true); ig.SetGamePanelActive(false); Time.timeScale = 0f; });
+		ig.PauseButton.GetComponent<Button>().onClick.AddListener(ig.OnIngameMenuShow);
 		ELVONEXPadController pad = Pad();
 		ig.ShowPrepareSlpash(ELVONEX_PLAYER.PLAYER1);
 		Press("B");
 		Assert.False(ig.IsPrepareSplashPanelActive());
 		Press("Start");
 		Assert.True(ig.IsPausePanelActive());
+		Assert.False(ig.IsGamePanelActive());
 		Assert.Equal(0f, Time.timeScale);
 		Press("B");
 		Assert.False(ig.IsPausePanelActive());
@@ -324,6 +326,8 @@ public class PadTests {
 		sm.BattlePanel.SetActive(true);
 		Frames(1);
 		Assert.Equal("LetsFight", Selected());
+		Press("A");
+		Assert.Equal(new[] { "LetsFight" }, Clicks.ToArray());
 		Press("B");
 		Assert.False(sm.IsBattlePanelActive());
 		Assert.True(sm.IsGamePanelActive());
