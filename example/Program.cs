@@ -116,10 +116,10 @@ public static class Program
 	// The UI slot of a marker, then the good in the choice box: the player's two clicks.
 	static void Pick(ELVONEXMainSetupPhaseController msp, ELVONEXSetupSlotController marker, GameObject good)
 	{
-		msp.GetInventoryForCurrentPlayer().AvailableSetupPhaseSlots.Find(b => b.ConnectedSetupSlotControllerFromMap == marker).OnClick();
+		msp.GetInventoryForCurrentPlayer().AvailableSetupPhaseSlots.Find(b => b.ConnectedSetupSlotControllerFromMap == marker).GetComponent<Button>().onClick.Invoke();
 		Run(1);
 		foreach (ELVONEXMySetupController box in msp.SetupsInInventory.GetComponentsInChildren<ELVONEXMySetupController>()) {
-			if (box.MySetupPrefab == good) box.OnClick();
+			if (box.MySetupPrefab == good) box.GetComponent<Button>().onClick.Invoke();
 		}
 		Run(1);
 		Console.WriteLine("  " + msp.CurrentPlayer + " picks " + marker.GetQuantity() + " " + marker.GetAssignedPrefab().name + " for the marker at " + marker.transform.position);
@@ -222,14 +222,12 @@ public static class Program
 		msp.SetupPhaseDescription = Obj("Description", panel);
 		msp.SlotContainer = Obj("Slots", panel);
 		msp.UI_SlotPrefab = Obj("Slot", msp.SlotContainer);
-		msp.UI_SlotPrefab.AddComponent<Button>();
-		msp.UI_SlotPrefab.AddComponent<ELVONEXSetupPhaseButtonsController>();
+		msp.UI_SlotPrefab.AddComponent<Button>().onClick.AddListener(msp.UI_SlotPrefab.AddComponent<ELVONEXSetupPhaseButtonsController>().OnClick);
 		msp.ChoiceBox = Obj("ChoiceBox", panel);
 		msp.CB_Header = Obj("Header", msp.ChoiceBox).AddComponent<Text>();
 		msp.SetupsInInventory = Obj("Goods", msp.ChoiceBox);
 		msp.CB_ItemBoxPrefab = Obj("Good", msp.SetupsInInventory);
-		msp.CB_ItemBoxPrefab.AddComponent<Button>();
-		msp.CB_ItemBoxPrefab.AddComponent<ELVONEXMySetupController>();
+		msp.CB_ItemBoxPrefab.AddComponent<Button>().onClick.AddListener(msp.CB_ItemBoxPrefab.AddComponent<ELVONEXMySetupController>().OnClick);
 		msp.CB_InfoBar = Obj("Info", msp.ChoiceBox);
 		msp.IB_ChoosenName = Obj("Name", msp.CB_InfoBar).AddComponent<Text>();
 		msp.CB_AmountBar = Obj("Amount", msp.ChoiceBox);
