@@ -27,7 +27,7 @@ public class ELVONEXFadeOutTile : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-	
+		MyTile = ELVONEXWorldController.Get().GetTileControllerAt(transform.position);
 	}
 	
 	// Update is called once per frame

@@ -159,7 +159,7 @@ public class ELVONEXSpriteSorter : MonoBehaviour
 						CurrentPosition.y < WorldBounds.min.y || CurrentPosition.y > WorldBounds.max.y;
 		// Landing: the flight (if any) is over and the sprite is back at its ground reference.
 		if (CanCalculateHitTheGround && !WasHitTheGround && !(MyParabolicMove && MyParabolicMove.enabled) &&
-			CurrentPosition.y <= PositionOnStart.y)
+			CurrentPosition.y <= PositionOnStart.y + (MyTileUnder ? MyTileUnder.SpriteLocalPosition.y + 0.01f : 0f))
 		{
 			SetWasHitTheGround(true);
 		}

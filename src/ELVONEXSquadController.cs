@@ -892,9 +892,12 @@ public partial class ELVONEXSquadController : MonoBehaviour {
     public void IniPersonsByCount(int count) {
         InitialPersonCount = count;
         for (int i = 0; i < count; ++i) {
+            PersonPrefab.SetActive(false);
             GameObject personObject = Instantiate(PersonPrefab, transform.position, Quaternion.identity) as GameObject;
+            PersonPrefab.SetActive(true);
             ELVONEXSquadPersonController person = personObject.GetComponent<ELVONEXSquadPersonController>();
             person.MySquad = this;
+            personObject.SetActive(true);
             person.SetPlayer(Player);
             People.Add(person);
         }

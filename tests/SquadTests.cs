@@ -321,6 +321,20 @@ public class SquadTests
 		Near(new Vector3(3.1f, 0, 0) + offset, walker.transform.position, 0.001f);
 	}
 
+	// A soldier knows its squad as it wakes: a dragon's soldiers and a lone soldier stand at the centre.
+	[Fact]
+	public void DragonAndLoneSoldiersWakeAtTheTileCentre()
+	{
+		NewScene();
+		var dragon = NewSquad(0, ELVONEX_PLAYER.PLAYER1, 0);
+		dragon.ThisIsDragon = true;
+		dragon.IniPersonsByCount(2);
+		var lone = NewSquad(2, ELVONEX_PLAYER.PLAYER1, 1);
+		Run(1);
+		foreach (var person in new[] { dragon.People[0], dragon.People[1], lone.People[0] })
+			Near(person.MySquad.transform.position, person.transform.position, 0.001f);
+	}
+
 	[Fact]
 	public void SoldiersOnAResourceStandInsideItsExtractingArea()
 	{
@@ -475,14 +489,17 @@ public class SquadTests
 		Assert.True(flying == null && person == null);
 	}
 
-	[Fact]
-	public void SoldierDyingOverWaterDrowns()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void SoldierDyingOverWaterDrowns(bool knockedBack)
 	{
 		ELVONEXTileController[] tiles = NewScene(1);
 		var squad = NewSquad(1, ELVONEX_PLAYER.PLAYER1, 1);
 		Run(2);
 		var person = squad.People[0];
-		person.SetIsDie(true);
+		// A boss's knock-back is short and keeps the soldier over the water.
+		person.SetIsDie(true, knockedBack, knockedBack);
 		for (int i = 0; i < 20; i++) {
 			// Waves move the water sprite.
 			tiles[1].TileSpriteObject.transform.localPosition = new Vector3(0, 0.01f * (i % 2), 0);

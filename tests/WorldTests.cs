@@ -364,7 +364,7 @@ public class WorldTests
 	{
 		Host.Reset();
 		ELVONEXWorldController world = NewWorld();
-		ELVONEXTileController tile = NewTile("Fog", 0, 0);
+		NewTile("Fog", 0, 0);
 		world.StoryMapController = new GameObject("StoryMap").AddComponent<ELVONEXStoryMapController>();
 		GameObject battle = new GameObject("Battle");
 		battle.transform.parent = world.StoryMapController.transform;
@@ -373,7 +373,6 @@ public class WorldTests
 		battle.SetActive(false);
 		ELVONEXFadeOutTile fade = NewSprite("Cloud", null, 0, 0).gameObject.AddComponent<ELVONEXFadeOutTile>();
 		fade.FadeOutTime = 0.125f;
-		fade.MyTile = tile;
 		fade.DoFadeOut = true;
 
 		Host.Frame(0.03125f);
