@@ -10,7 +10,7 @@ public class SetupPhaseTests
 		public ELVONEXWorldController World;
 		public ELVONEXIngameUI Ui;
 		public ELVONEXMainSetupPhaseController Msp;
-		public ELVONEXPadController Pad;
+		public ELVONEXPadController Pad, Pad2;
 		public ELVONEXItemsController Bar;
 		public ELVONEXSetupSlotController[] Markers = new ELVONEXSetupSlotController[3];
 		public GameObject Knights, Tower, Bomb, Heal, Wall;
@@ -138,9 +138,10 @@ public class SetupPhaseTests
 		s.Pad = new GameObject("Pad").AddComponent<ELVONEXPadController>();
 		Obj("Human1", s.World.gameObject).AddComponent<ELVONEXHumanArmyController>().InputController = s.Pad;
 		if (hotSeat) {
-			ELVONEXInputController p2 = new GameObject("P2").AddComponent<ELVONEXInputController>();
-			p2.Player = ELVONEX_PLAYER.PLAYER2;
-			Obj("Human2", s.World.gameObject).AddComponent<ELVONEXHumanArmyController>().InputController = p2;
+			s.Pad2 = new GameObject("P2").AddComponent<ELVONEXPadController>();
+			s.Pad2.Player = ELVONEX_PLAYER.PLAYER2;
+			s.Pad2.InputPrefix = "P2_";
+			Obj("Human2", s.World.gameObject).AddComponent<ELVONEXHumanArmyController>().InputController = s.Pad2;
 		}
 
 		ELVONEXGameStateController.Get().GameState.LastChoosedItems.Add("wall");
@@ -311,6 +312,34 @@ public class SetupPhaseTests
 		Assert.False(s.Ui.SetupPhasePanel.activeInHierarchy);
 		// The pad's cursor, hidden while the setup phase held the game, comes back with the battle.
 		Assert.True(s.Ui.P1PadCursor.activeInHierarchy);
+	}
+
+	// Hot seat with a pad for each player, through the pads only: each takes its marker and gets ready,
+	// then each takes hold of its own squad in the battle; so does a spare pad of player 1, made after
+	// the setup controller.
+	[Fact]
+	public void ReadyAndStart_HotSeatPadsEachTakeHoldOfTheirSquad()
+	{
+		Scene s = NewScene(12, 0, hotSeat: true);
+		ELVONEXPadController[] pads = { s.Pad, s.Pad2, new GameObject("Spare").AddComponent<ELVONEXPadController>() };
+		pads[2].InputPrefix = "P3_";
+		Run(2);
+		for (int p = 0; p < 2; p++) {
+			pads[p].SetVirtualCursorPosition(Camera.main.WorldToScreenPoint(s.Markers[2 * p].transform.position));
+			Press(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
+			Box(s, s.Knights).OnClick();
+			Press(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.Y));
+		}
+		Assert.False(s.Ui.SetupPhasePanel.activeInHierarchy);
+		for (int p = 0; p < 3; p++) {
+			ELVONEXSquadController squad = SquadAt(s, 2 * (p % 2));
+			pads[p].SetVirtualCursorPosition(Camera.main.WorldToScreenPoint(squad.transform.position));
+			Input.SetButton(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.A), true);
+			Run(1);
+			Assert.True(squad.IsDuringControll);
+			Input.SetButton(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.A), false);
+			Run(1);
+		}
 	}
 
 	[Fact]
