@@ -313,7 +313,7 @@ public class SetupPhaseTests
 		Assert.True(s.Ui.P1PadCursor.activeInHierarchy);
 	}
 
-	// Hot seat with a pad for each player, through the pads only: each takes its marker and gets ready,
+	// Hot seat with a pad for each player, through the pads only: each takes its marker and the good the box focuses, gets ready,
 	// then each takes hold of its own squad in the battle; so does a spare pad of player 1, made after
 	// the setup controller.
 	[Fact]
@@ -324,9 +324,11 @@ public class SetupPhaseTests
 		pads[2].InputPrefix = "P3_";
 		Run(2);
 		for (int p = 0; p < 2; p++) {
+			// Once the prepare splash may go, A takes it away and picks the marker under the cursor.
+			Run(10);
 			pads[p].SetVirtualCursorPosition(Camera.main.WorldToScreenPoint(s.Markers[2 * p].transform.position));
 			Press(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
-			Box(s, s.Knights).OnClick();
+			Press(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.A));
 			Press(pads[p].InputPrefix + pads[p].GetButtonString(ELVONEXPadController.PAD_BUTTON.Y));
 		}
 		Assert.False(s.Ui.SetupPhasePanel.activeInHierarchy);
