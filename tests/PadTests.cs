@@ -72,6 +72,16 @@ public class PadTests {
 		return squad;
 	}
 
+	static ELVONEXStoryMapUI StoryMapUI() {
+		GameObject ui = Obj("StoryMapUI");
+		ELVONEXStoryMapUI sm = ui.AddComponent<ELVONEXStoryMapUI>();
+		sm.PadCursor = Obj("MapCursor", false, ui);
+		sm.GamePanel = Obj("Game", true, ui);
+		sm.PausePanel = Obj("Pause", false, ui);
+		sm.BattlePanel = Obj("BattlePanel", false, ui);
+		return sm;
+	}
+
 	static ELVONEXIngameUI IngameUI() {
 		GameObject ui = Obj("IngameUI");
 		ELVONEXIngameUI ig = ui.AddComponent<ELVONEXIngameUI>();
@@ -297,13 +307,9 @@ public class PadTests {
 	public void StoryMapMenusScreensAndBattlePanelAnswerTheirButtons() {
 		Host.Reset();
 		ELVONEXWorldController world = World(true, 0, 6);
-		GameObject ui = Obj("StoryMapUI");
-		ELVONEXStoryMapUI sm = ui.AddComponent<ELVONEXStoryMapUI>();
-		sm.PadCursor = Obj("MapCursor", false, ui);
-		sm.GamePanel = Obj("Game", true, ui);
-		sm.PausePanel = Obj("Pause", false, ui);
+		ELVONEXStoryMapUI sm = StoryMapUI();
+		GameObject ui = sm.gameObject;
 		sm.ShopPanel = Obj("Shop", false, ui);
-		sm.BattlePanel = Obj("BattlePanel", false, ui);
 		sm.NotEnoughRespect = Obj("NotEnoughRespect", false, sm.BattlePanel);
 		sm.BP_LetsFightButton = Btn("LetsFight", sm.BattlePanel).gameObject;
 		sm.EpilogueScreen = Obj("Epilogue", false, ui);
@@ -399,12 +405,7 @@ public class PadTests {
 	public void StoryMapCursorStaysInBoundsAndScrollsTheMap() {
 		Host.Reset();
 		ELVONEXWorldController world = World(true, 0, 30);
-		GameObject ui = Obj("StoryMapUI");
-		ELVONEXStoryMapUI sm = ui.AddComponent<ELVONEXStoryMapUI>();
-		sm.PadCursor = Obj("MapCursor", false, ui);
-		sm.GamePanel = Obj("Game", true, ui);
-		sm.PausePanel = Obj("Pause", false, ui);
-		sm.BattlePanel = Obj("BattlePanel", false, ui);
+		ELVONEXStoryMapUI sm = StoryMapUI();
 		world.StoryMapController.CurrentSquad = Squad(1, 0);
 		GameObject battle = new GameObject("Battle");
 		battle.transform.position = new Vector3(12f, 0f, 0f);
