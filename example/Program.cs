@@ -250,7 +250,7 @@ public static class Program
 		List<string> topRow = new List<string>();
 		foreach (ELVONEXMarginTile margin in world.TopMarginTiles) {
 			Transform mirror = margin.transform.Find("SpriteToMirror");
-			topRow.Add("x " + margin.transform.position.x + " (mirror y " + mirror.position.y.ToString("0.##") + ")");
+			topRow.Add("x " + margin.transform.position.x + (mirror.GetComponent<SpriteRenderer>().enabled ? " (mirror shown at y " + mirror.position.y.ToString("0.##") + ")" : ""));
 		}
 		Console.WriteLine("Margins: " + world.transform.Find("MarginsContainer").childCount + " built, top row at y " + world.TopMarginTiles[0].transform.position.y + ": " + string.Join(", ", topRow));
 		PrintSetup("before ready", world, ui);

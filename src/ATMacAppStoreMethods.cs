@@ -30,11 +30,12 @@ public class ATMacAppStoreMethods : ATMethods
 	public override void IncrementAchievement(string id, int numSteps)
 	{
 		base.IncrementAchievement(id, numSteps);
-		FakeServer.IncrementAchievement(id, numSteps);
+		if(FakeServer)
+			FakeServer.IncrementAchievement(id, numSteps);
 		
 		// Read back after the update so the report uses the stored step count rather than
-		// numSteps. Nothing is reported when the id is not found.
-		ATAchievements.Achievement achievement = FakeServer.GetAchievement(id);
+		// numSteps. Nothing is reported when the id is not found or no FakeServer is assigned.
+		ATAchievements.Achievement achievement = GetAchievement(id);
 		if (achievement != null)
 		{
 			// Progress is sent as a percentage, e.g. 3 of 12 steps reports 25.
@@ -49,13 +50,15 @@ public class ATMacAppStoreMethods : ATMethods
 	public override void RevealAchievement(string id)
 	{
 		base.RevealAchievement(id);
-		FakeServer.RevealAchievement(id);
+		if(FakeServer)
+			FakeServer.RevealAchievement(id);
 	}
 	public override void SetStepsAchievement(string id, int numSteps)
 	{
 		base.SetStepsAchievement(id, numSteps);
-		FakeServer.SetStepsAchievement(id,  numSteps);
-		ATAchievements.Achievement achievement = FakeServer.GetAchievement(id);
+		if(FakeServer)
+			FakeServer.SetStepsAchievement(id,  numSteps);
+		ATAchievements.Achievement achievement = GetAchievement(id);
 		if (achievement != null)
 		{
 			Social.ReportProgress(
@@ -69,7 +72,8 @@ public class ATMacAppStoreMethods : ATMethods
 	public override void UnlockAchievement(string id)
 	{
 		base.UnlockAchievement(id);
-		FakeServer.UnlockAchievement(id);
+		if(FakeServer)
+			FakeServer.UnlockAchievement(id);
 		// An unlock always reports 100 percent, whatever steps are stored.
 		Social.ReportProgress(id, 100.0f,
 		                      (bool result) => {

@@ -105,6 +105,7 @@ public class ELVONEXMarginTile : MonoBehaviour
 				SpriteToMirror.transform.position = new Vector3(SpriteToMirror.transform.position.x, 
 																MirrorYStartResult,
 																SpriteToMirror.transform.position.z);
+				SpriteToMirror.enabled = true;
 								
 				if (TileSideSprite)
 				{

@@ -36,8 +36,8 @@ public class ELVONEXParticleSorter : MonoBehaviour
 		if (Rend) {
 			IsRend = true;
 			// Higher y gives a lower order; y is scaled by 1000 so x (unscaled) only breaks ties.
-			// Example: y=2, x=3 gives -2000-1000000-3 = -1002003.
-			Rend.sortingOrder = -(int)((transform.position.y + AddZToSorting) * 1000) - 1000000;
+			// Example: y=2, x=3 gives -2000-3 = -2003, inside the 16-bit range of sorting orders.
+			Rend.sortingOrder = -(int)((transform.position.y + AddZToSorting) * 1000);
 			Rend.sortingOrder += -(int)transform.position.x;
 		} else {
 			IsRend = false;
@@ -50,12 +50,12 @@ public class ELVONEXParticleSorter : MonoBehaviour
 		if (!WasStart) {			
 			
 			Vector3 pos = transform.position;
-			// Inside a "Visual" child, the tile is looked up from that child's parent, so a visual
-			// offset does not change which tile is under it.
+			// Inside a "Visual" child, the tile is looked up from that child's parent (from the
+			// child itself when it is a root), so a visual offset does not change which tile is under it.
 			for (Transform parent = transform.parent; parent; parent = parent.parent) {
 				if (parent.name.Contains ("Visual")) {
 					VisualParentObject = parent.gameObject;
-					pos = parent.parent.transform.position;
+					pos = (parent.parent ? parent.parent : parent).position;
 					break;
 				}
 			}		
@@ -113,7 +113,7 @@ public class ELVONEXParticleSorter : MonoBehaviour
 			if (SnapToGround && MyTileUnder && MyTileUnder.TileSpriteRender) {
 				// Snapped objects sort by the tile's ground line (half a unit plus the tile
 				// sprite's local offset) instead of their own height.
-				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000)  - 1000000;
+				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000);
 				CurrentSortingOrder += -(int)(MyTileUnder.TileSpriteRender.transform.position.x);
 			}
 			else {
@@ -127,7 +127,7 @@ public class ELVONEXParticleSorter : MonoBehaviour
 				}
 				// Local y offsets of the tile sprite and visual parent are subtracted so a raised
 				// sprite still sorts by its base.
-				CurrentSortingOrder = -(int)((CurrentPosition.y + TileSpriteRendererDelta + targetDelta + AddZToSorting + offsetByEdgeResult + addLocationOffset) * 1000)  - 1000000;
+				CurrentSortingOrder = -(int)((CurrentPosition.y + TileSpriteRendererDelta + targetDelta + AddZToSorting + offsetByEdgeResult + addLocationOffset) * 1000);
 				CurrentSortingOrder += -(int)CurrentPosition.x;
 			}						
 

@@ -88,7 +88,8 @@ public class ELVONEXSimpleMover : MonoBehaviour
 		// timeToMove is per unit of distance. Example: 0.2 over 3 units gives 0.6 seconds.
 		TimeToMove = RemainingTimeToMove = timeToMove * distance;
 
-		float orginalSpeed = 1;
+		// One unit per timeToMove, so with equal multipliers the move covers the whole distance.
+		float orginalSpeed = 1 / timeToMove;
 
 		BeginSpeed = beginSpeedMult * orginalSpeed;
 		EndSpeed = endSpeedMult * orginalSpeed;

@@ -207,7 +207,7 @@ public class ELVONEXSoundObject : MonoBehaviour
 				volumeByTypeResult *= fadeOutDelta * (fadeInTime > 0 ? fadeInCounter / fadeInTime : 1);
 			}
 		}
-		MyAudioSource.volume = Mathf.Lerp (MyAudioSource.volume, DefaulVolume, Mathf.Clamp (deltaTime * 10, 0, 1)) * volumeByTypeResult;
+		MyAudioSource.volume = Mathf.Lerp (MyAudioSource.volume, DefaulVolume * volumeByTypeResult, Mathf.Clamp (deltaTime * 10, 0, 1));
 
 		if (ELVONEXMainConfig.Get ().AudioSettings.SameVolumeAndMinDistanceForAllSounds) {
 			MyAudioSource.pitch = 1;

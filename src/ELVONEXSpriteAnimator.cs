@@ -163,11 +163,11 @@ public class ELVONEXSpriteAnimator : MonoBehaviour
 	{		
 		if (Sprites.Length > 0) {
 			value = Mathf.Clamp (value, 0, 1);
-			float prevValue = DelayBetweenFramesCounter * Sprites.Length;
+			float prevValue = value * Sprites.Length;
 
-			// Frame and counter are worked out from the current frame counter, not from
-			// DelayBetweenFrames.
-			FrameCount = (int)(value * DelayBetweenFramesCounter);
+			// The frame is the value's share of the sprites; the counter keeps the rest of that
+			// frame's time.
+			FrameCount = (int)prevValue;
 			DelayBetweenFramesCounter = 1 - (prevValue - FrameCount);
 
 			if (FrameCount >= 0 && FrameCount < Sprites.Length && Sprites[FrameCount] && SpriteRendererToAnimate && SpriteRendererToAnimate.sprite != Sprites[FrameCount]) {

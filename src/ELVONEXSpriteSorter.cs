@@ -66,7 +66,7 @@ public class ELVONEXSpriteSorter : MonoBehaviour
 				if (parent.name.Contains("Visual"))
 				{
 					VisualParentObject = parent.gameObject;
-					pos = parent.parent.transform.position;
+					pos = (parent.parent ? parent.parent : parent).position;
 					break;
 				}
 			}
@@ -169,7 +169,7 @@ public class ELVONEXSpriteSorter : MonoBehaviour
 			float CurrentSortingOrder;
 			if (SnapToGround && MyTileUnder && MyTileUnder.TileSpriteRender)
 			{
-				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000) - 1000000;
+				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000);
 				CurrentSortingOrder += -(int)(MyTileUnder.TileSpriteRender.transform.position.x);
 			}
 			else
@@ -193,13 +193,14 @@ public class ELVONEXSpriteSorter : MonoBehaviour
 						offsetByEdgeResult += GetOffsetByEdge(sorter);
 					}
 				}
-				CurrentSortingOrder = -(int)((CurrentPosition.y + TileSpriteRendererDelta + targetDelta + AddZToSorting + offsetByEdgeResult) * 1000) - 1000000;
+				CurrentSortingOrder = -(int)((CurrentPosition.y + TileSpriteRendererDelta + targetDelta + AddZToSorting + offsetByEdgeResult) * 1000);
 				CurrentSortingOrder += -(int)CurrentPosition.x;
 			}
-			// Off the map it is drawn above everything on it, in the same order among its kind.
+			// Off the map it is drawn above everything on it, in the same order among its kind, as
+			// long as the map is less than 20 units high (the order stays within 16 bits).
 			if (IsOutOfBounds && BringToFrontWhenOutOfBounds)
 			{
-				CurrentSortingOrder += 2000000;
+				CurrentSortingOrder += 20000;
 			}
 			
 			Rend.sortingOrder = (int)CurrentSortingOrder;

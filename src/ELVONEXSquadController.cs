@@ -470,9 +470,9 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
                         target_flag_pos = t + FlagPosOffset;
 
-                        // FlagPosOffset is added after the Lerp, so it never builds up from frame
-                        // to frame.
-                        SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, t, delta_time * 5) + FlagPosOffset;
+                        // The Lerp goes toward the offset point, so FlagPosOffset never builds up
+                        // from frame to frame.
+                        SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, t + FlagPosOffset, delta_time * 5);
 
                         OffsetFlagForPeople = true;
                         // Each layout jumps to X so that exactly one of them sets the position in
@@ -501,7 +501,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                     }
 
                     target_flag_pos = OldPosMove + FlagPosOffset;
-                    SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, OldPosMove, delta_time * 5) + FlagPosOffset;
+                    SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, OldPosMove + FlagPosOffset, delta_time * 5);
 
                     OffsetFlagForPeople = true;
                     goto X;
@@ -528,7 +528,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                 }
                 // The inner Lerp eases toward the low point each frame; the outer one blends
                 // toward the raised point as TimeOfMove grows.
-                SquadFlag.transform.position = Vector3.Lerp(Vector3.Lerp(SquadFlag.transform.position, t1, delta_time * 5), t2, Mathf.Clamp(TimeOfMove, 0, 1)) + FlagPosOffset;
+                SquadFlag.transform.position = Vector3.Lerp(Vector3.Lerp(SquadFlag.transform.position, t1 + FlagPosOffset, delta_time * 5), t2 + FlagPosOffset, Mathf.Clamp(TimeOfMove, 0, 1));
 
                 MoveForward = true;
                 goto X;
@@ -543,7 +543,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
             target_flag_pos = pos + FlagPosOffset;
 
-            SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, pos, delta_time * 5) + FlagPosOffset;
+            SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, pos + FlagPosOffset, delta_time * 5);
 
             OffsetFlagForPeople = true;
 

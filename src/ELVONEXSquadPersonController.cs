@@ -549,7 +549,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		CurrentPos += offset;
 		// All cached positions are shifted together so interpolation, tile detection and death
 		// placement keep their relative layout.
-		DestPos = StartPos = StartPos + offset;
+		StartPos += offset;
+		DestPos += offset;
 		RealPosBeforeKill += offset;
 		NewPos += offset;
 		LastPosition += offset;
@@ -741,9 +742,11 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			{
 				ELVONEXWorldController.Get().AllPersons.Remove(this);
 			}
-			// The corpse counter is decremented for every destroyed person, counted or not, and
-			// floored at zero.
-			--ELVONEXWorldController.Get().CurrentPersonCorpsesOnSceneCount;
+			// The corpse counter is decremented only for a person it counted, and floored at zero.
+			if (WasSetAfterDieTimerToGlobalTime)
+			{
+				--ELVONEXWorldController.Get().CurrentPersonCorpsesOnSceneCount;
+			}
 			if (ELVONEXWorldController.Get().CurrentPersonCorpsesOnSceneCount < 0)
             {
 				ELVONEXWorldController.Get().CurrentPersonCorpsesOnSceneCount = 0;
@@ -768,9 +771,9 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			ShadowUnderPersonRenderer = ShadowUnderPersonObject.GetComponent<SpriteRenderer>();
 			HaveShadowUnderPersonRenderer = true;
 			ShadowUnderPersonRenderer.color = new Color(0f, 0f, 0f, 0.3f);
-			// The shadow's sorting order is pushed far below everything else, derived from its
-			// height. Example: y 0 gives -1002000.
-			ShadowUnderPersonRenderer.sortingOrder = -(int)((ShadowUnderPersonObject.transform.position.y + 2f) * 1000f) - 1000000;
+			// The shadow's sorting order is derived from its height as if two units higher, so it
+			// sorts behind what stands near it. Example: y 0 gives -2000.
+			ShadowUnderPersonRenderer.sortingOrder = -(int)((ShadowUnderPersonObject.transform.position.y + 2f) * 1000f);
 		}
 
 		if (AnimPersonObject)

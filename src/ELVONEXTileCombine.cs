@@ -287,7 +287,7 @@ public class ELVONEXTileCombine : MonoBehaviour
             MySpriteRenderer.enabled = false;
             // With no matching neighbour at all, or when Big, the tile uses one whole sprite named
             // prefix+"Single" or prefix+"Big" instead of four quarters.
-            if ((!CanTop && !CanBot && !CanLeft && !CanRight && !CanTL && !CanTR && !CanBL && !CanBR) || IsBig)  //disable combine and look for simple sprite
+            if ((!CanTop && !CanBot && !CanLeft && !CanRight && CanTL && CanTR && CanBL && CanBR) || IsBig)  //disable combine and look for simple sprite
             {
                 MySpriteRenderer.enabled = false;
                 foreach (var tmpSpr in MySpriteContainer.SpritesContainer)
@@ -323,13 +323,13 @@ public class ELVONEXTileCombine : MonoBehaviour
             if (IsWall)
             {
                 CanTL = false;
-                if (!CanLeft && CanBot && !CanBL)
+                if (!CanLeft && CanBot && CanBL)
                 {
                     CanBL = false;
                     CanTL = true;
                 }
                 CanTR = false;
-                if (!CanRight && CanBot && !CanBR)
+                if (!CanRight && CanBot && CanBR)
                 {
                     CanBR = false;
                     CanTR = true;

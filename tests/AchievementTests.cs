@@ -42,6 +42,16 @@ public class AchievementTests
         Assert.True(methods.GetAchievement("secret").Revealed && methods.GetAchievement("secret").Unlocked);
         Assert.Equal(new List<(string, double)> { ("slayer", 25), ("brewer", 100), ("secret", 100) }, Social.Reported);
         Assert.Equal(1, Social.AchievementsUIShown);
+
+        // With no local store assigned, nothing is kept and only the unlock is reported.
+        methods.FakeServer = null;
+        methods.IncrementAchievement("slayer", 1);
+        methods.SetStepsAchievement("slayer", 2);
+        methods.RevealAchievement("slayer");
+        methods.UnlockAchievement("slayer");
+        Assert.Null(methods.GetAchievement("slayer"));
+        Assert.Equal(("slayer", 100.0), Social.Reported[3]);
+        Assert.Equal(4, Social.Reported.Count);
     }
 
     [Theory]

@@ -105,7 +105,9 @@ public class ConfigSoundAnimTests
 		ELVONEXSoundObject sound = NewSound (mixer, Host.CreateAudioClip ("clip", 10), false);
 
 		Host.Frame (0.1f);
-
+		Assert.Equal (expected, sound.GetAudioSource ().volume, 4);
+		// At a higher frame rate it eases toward the same volume.
+		Frames (100, 0.02f);
 		Assert.Equal (expected, sound.GetAudioSource ().volume, 4);
 	}
 
@@ -156,7 +158,7 @@ public class ConfigSoundAnimTests
 		Host.Reset ();
 		SpriteRenderer target = new GameObject ("Renderer").AddComponent<SpriteRenderer> ();
 		Sprite[] sprites = ThreeSprites ();
-		NewAnimator (target, sprites, 2, false);
+		ELVONEXSpriteAnimator animator = NewAnimator (target, sprites, 2, false);
 
 		string shown = "";
 		for (int i = 0; i < 8; i++) {
@@ -165,6 +167,8 @@ public class ConfigSoundAnimTests
 		}
 
 		Assert.Equal ("s0 s1 s2 s2 s2 s0 s1 s2 ", shown);
+		animator.SetNormalizedTime (0.5f);
+		Assert.Equal ("s1", target.sprite.name);
 	}
 
 	// AnimateOnce stops after one pass and puts the first sprite back.
@@ -339,6 +343,12 @@ public class ConfigSoundAnimTests
 
 		Assert.Equal (new float[] { 0.25f, 1, 2.25f, 4 }, xs);
 		Assert.False (mover.IsDuringMovement);
+
+		// 0.2 s a unit over 3 units: half the distance after 0.3 s.
+		mover.BeginMove (new Vector3 (4, 3, 0), 0.2f);
+		Host.Frame (0.3f);
+		Assert.Equal (1.5f, mover.transform.position.y, 3);
+		Assert.True (mover.IsDuringMovement);
 	}
 
 	// Job 6: SaveState writes the state to a file under the persistent data path and a new game

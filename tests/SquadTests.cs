@@ -307,18 +307,21 @@ public class SquadTests
 		Vector3 offset = walker.MoveOffset;
 		walker.BeginMove(new Vector3(2, 0, 0), 1, 1, 1);
 		for (int i = 0; i < 60; i++) {
+			// Shifted on the way, it keeps its destination, shifted too.
+			if (i == 10) walker.TranslatePosition(new Vector3(0.1f, 0, 0));
 			Run(1);
 			Vector3 pos = walker.transform.position;
 			Assert.False(Mathf.Abs(pos.x - 1) < 0.5f && Mathf.Abs(pos.y) < 0.5f, "on water at " + pos.x + "," + pos.y);
 			if (i == 5) Assert.Contains(walker, p1.InactivePeople);
 		}
-		Near(new Vector3(2, 0, 0) + offset, walker.transform.position, 0.001f);
+		Near(new Vector3(2.1f, 0, 0) + offset, walker.transform.position, 0.001f);
 		Assert.Contains(walker, p1.People);
 
 		walker.TranslatePosition(new Vector3(0.1f, 0, 0));
-		Near(new Vector3(2.1f, 0, 0) + offset, walker.transform.position, 0.001f);
+		Run(1);
+		Near(new Vector3(2.2f, 0, 0) + offset, walker.transform.position, 0.001f);
 		walker.TeleportToTile(tiles[3]);
-		Near(new Vector3(3.1f, 0, 0) + offset, walker.transform.position, 0.001f);
+		Near(new Vector3(3.2f, 0, 0) + offset, walker.transform.position, 0.001f);
 	}
 
 	// A soldier knows its squad as it wakes: a dragon's soldiers and a lone soldier stand at the centre.

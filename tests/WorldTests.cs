@@ -105,7 +105,7 @@ public class WorldTests
 		Assert.Equal(new Vector3(2.5f, 1.5f, 0), recompose.RightMargin.transform.position);
 		Host.Frame(0.1f);
 		int order = recompose.TopMargin.sortingOrder;
-		Assert.Equal(-1001501, order);
+		Assert.Equal(-1501, order);
 		Assert.False(recompose.enabled);
 		Assert.False(recompose.TopMargin.GetComponent<ELVONEXSpriteSorter>().enabled);
 		recompose.TopMargin.transform.position = new Vector3(1, 7, 0);
@@ -134,19 +134,21 @@ public class WorldTests
 		Transform mirror = overWater.transform.Find("SpriteToMirror");
 		Assert.Equal(-0.3f, mirror.position.y, 4);
 		Assert.Equal(-1f, mirror.localScale.y);
-		Assert.Equal(-1000001, overWater.transform.Find("Side").GetComponent<SpriteRenderer>().sortingOrder);
-		Assert.Equal(-1000151, mirror.GetComponent<SpriteRenderer>().sortingOrder);
+		Assert.Equal(-1, overWater.transform.Find("Side").GetComponent<SpriteRenderer>().sortingOrder);
+		Assert.Equal(-151, mirror.GetComponent<SpriteRenderer>().sortingOrder);
+		Assert.True(mirror.GetComponent<SpriteRenderer>().enabled);
+		Assert.False(overLow.transform.Find("SpriteToMirror").GetComponent<SpriteRenderer>().enabled);
 	}
 
-	static ELVONEXTileCombine NewCombinedTile(float x, float y)
+	static ELVONEXTileCombine NewCombinedTile(float x, float y, string type = "Grass")
 	{
-		GameObject root = new GameObject("Grass");
+		GameObject root = new GameObject(type);
 		root.transform.position = new Vector3(x, y, 0);
 		SpriteRenderer sprite = NewSprite("Sprite", root.transform, 0, 0);
 		sprite.gameObject.SetActive(false);
 		ELVONEXTileCombine combine = sprite.gameObject.AddComponent<ELVONEXTileCombine>();
 		combine.MainGameObject = root;
-		combine.TileTypeName = "Grass";
+		combine.TileTypeName = type;
 		combine.SpriteRendererTL = NewSprite("TL", sprite.transform, 0, 0);
 		combine.SpriteRendererTR = NewSprite("TR", sprite.transform, 0, 0);
 		combine.SpriteRendererBL = NewSprite("BL", sprite.transform, 0, 0);
@@ -166,13 +168,19 @@ public class WorldTests
 		foreach (string name in new[] { "Single", "FTLB", "TL_FIX", "TTR", "BLL", "BR" })
 			grass.SpritesContainer.Add(Host.CreateSprite(name));
 		ELVONEXMainConfig.Get().GraphicsSettings.SpritesCombineContainers.Add(grass);
+		ELVONEXSpriteCombineContainer walls = new ELVONEXSpriteCombineContainer();
+		walls.TypeName = "Wall";
+		foreach (string name in new[] { "TL_FIX", "TR_FIX" })
+			walls.SpritesContainer.Add(Host.CreateSprite(name));
+		ELVONEXMainConfig.Get().GraphicsSettings.SpritesCombineContainers.Add(walls);
 		ELVONEXTileCombine corner = NewCombinedTile(0, 0);
 		ELVONEXTileCombine left = NewCombinedTile(-1, 0);
 		NewCombinedTile(0, 1);
-		// Only diagonal neighbours: no side joins and no corner is open, so one whole sprite.
+		// No neighbour at all: one whole sprite.
 		ELVONEXTileCombine single = NewCombinedTile(10, 10);
-		foreach (Vector2 d in new[] { new Vector2(-1, -1), new Vector2(1, -1), new Vector2(-1, 1), new Vector2(1, 1) })
-			NewCombinedTile(10 + d.x, 10 + d.y);
+		// A wall over a wall, open at both sides with empty bottom diagonals: fix pieces at the bottom.
+		ELVONEXTileCombine wall = NewCombinedTile(20, 0, "Wall");
+		NewCombinedTile(20, -1, "Wall");
 
 		Host.Frame(0.1f);
 		Assert.Equal("Single", single.GetComponent<SpriteRenderer>().sprite.name);
@@ -183,6 +191,8 @@ public class WorldTests
 		Assert.Equal("TTR", corner.SpriteRendererTR.sprite.name);
 		Assert.Equal("BLL", corner.SpriteRendererBL.sprite.name);
 		Assert.Equal("BR", corner.SpriteRendererBR.sprite.name);
+		Assert.Equal("TL_FIX", wall.SpriteRendererBL.sprite.name);
+		Assert.Equal("TR_FIX", wall.SpriteRendererBR.sprite.name);
 	}
 
 	static ELVONEXStuffOnTileRandomizer NewRandomizer(float coverage)
@@ -236,12 +246,12 @@ public class WorldTests
 		sorter.ReflectInWater = true;
 
 		Host.Frame(0.1f);
-		Assert.Equal(-1003502, sorter.Rend.sortingOrder);
+		Assert.Equal(-3502, sorter.Rend.sortingOrder);
 		Assert.Contains(sorter, ELVONEXSorterManager.Get().AllSpriteSorters);
 		Assert.Same(sorter, ELVONEXWaterRender.Get().AllSpritesToMirror[0].Sorter);
 		sorter.transform.position = new Vector3(2.5f, 3.5f, 0);
 		Host.Frame(0.1f);
-		Assert.Equal(-1003752, sorter.Rend.sortingOrder);
+		Assert.Equal(-3752, sorter.Rend.sortingOrder);
 		Object.Destroy(sorter);
 		Host.Frame(0.1f);
 		Assert.Empty(ELVONEXSorterManager.Get().AllSpriteSorters);
@@ -251,10 +261,10 @@ public class WorldTests
 	// Sprite at y 0.125 over a tile whose sprite is 0.25 lower: plain 0.375, on the ground line
 	// 0.75, behind a building base edge at 0.25 it sorts 0.125; off the map (x 3) it goes to front.
 	[Theory]
-	[InlineData("plain", 0, -1000375)]
-	[InlineData("ground", 0, -1000750)]
-	[InlineData("edge", 0, -1000125)]
-	[InlineData("offmap", 3, 999872)]
+	[InlineData("plain", 0, -375)]
+	[InlineData("ground", 0, -750)]
+	[InlineData("edge", 0, -125)]
+	[InlineData("offmap", 3, 19872)]
 	public void SpriteSorterRules(string rule, float x, int expected)
 	{
 		Host.Reset();
@@ -300,14 +310,24 @@ public class WorldTests
 	{
 		Host.Reset();
 		NewWorld();
-		NewTile("Grass", 1, 2, 0.25f);
+		ELVONEXTileController tile = NewTile("Grass", 1, 2, 0.25f);
 		GameObject smoke = new GameObject("Smoke");
 		smoke.transform.position = new Vector3(1, 2, 0);
 		ParticleSystemRenderer rend = smoke.AddComponent<ParticleSystemRenderer>();
 		smoke.AddComponent<ELVONEXParticleSorter>();
+		// Under a root named Visual, the tile is the one under that root.
+		GameObject visual = new GameObject("Visual");
+		visual.transform.position = new Vector3(1, 2, 0);
+		GameObject spark = new GameObject("Spark");
+		spark.transform.parent = visual.transform;
+		ELVONEXParticleSorter sparkSorter = spark.AddComponent<ELVONEXParticleSorter>();
+		ELVONEXSpriteSorter banner = NewSorted("Banner", 0, 0);
+		banner.transform.parent = visual.transform;
 
 		Host.Frame(0.1f);
-		Assert.Equal(-1001751, rend.sortingOrder);
+		Assert.Equal(-1751, rend.sortingOrder);
+		Assert.Same(tile, sparkSorter.TileUnder);
+		Assert.Same(tile, banner.TileUnder);
 	}
 
 	[Fact]

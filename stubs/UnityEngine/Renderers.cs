@@ -9,7 +9,8 @@ namespace UnityEngine
 		int m_SortingOrder;
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
-		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
+		// Unity keeps the order in 16 bits and clamps what is set.
+		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = Math.Clamp(value, short.MinValue, short.MaxValue); } }
 	}
 
 	public sealed class SpriteRenderer : Renderer
