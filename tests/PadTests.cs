@@ -110,7 +110,7 @@ public class PadTests {
 	[InlineData(PT.GENERIC, RuntimePlatform.LinuxPlayer, PB.X, "Y", true)]
 	[InlineData(PT.GENERIC, RuntimePlatform.LinuxPlayer, PB.RB, "Start", true)]
 	[InlineData(PT.AMAZON_TV, RuntimePlatform.LinuxPlayer, PB.A, "A", false)]
-	public void Job1_PadButtonsReadTheirLayoutsInputName(PT type, RuntimePlatform platform, PB button, string inputName, bool mapped) {
+	public void PadButtonsReadTheirLayoutsInputName(PT type, RuntimePlatform platform, PB button, string inputName, bool mapped) {
 		Host.Reset();
 		Application.SetPlatform(platform);
 		ELVONEXPadController pad = Pad();
@@ -155,7 +155,7 @@ public class PadTests {
 	}
 
 	[Fact]
-	public void Job2_MainMenuAndMessageBoxTakeThePadFromTheStart() {
+	public void MainMenuAndMessageBoxTakeThePadFromTheStart() {
 		Host.Reset();
 		GameObject canvas = Obj("Canvas");
 		ELVONEXMainMenuUI menu = canvas.AddComponent<ELVONEXMainMenuUI>();
@@ -354,7 +354,7 @@ public class PadTests {
 	}
 
 	[Fact]
-	public void Job3_StickStepsAndShouldersJumpTheCursorBetweenOwnSquads() {
+	public void StickStepsAndShouldersJumpTheCursorBetweenOwnSquads() {
 		Host.Reset();
 		World(false, -3, 3);
 		ELVONEXIngameUI ig = IngameUI();

@@ -144,7 +144,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job1_BannerShowsTroopCountAndRedrawsWhenItChanges()
+	public void BannerShowsTroopCountAndRedrawsWhenItChanges()
 	{
 		NewScene();
 		var p1 = NewSquad(0, ELVONEX_PLAYER.PLAYER1, 3);
@@ -191,7 +191,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job2_BannersGoToTheirPlaceAndTheTargetBannerFollowsThePath()
+	public void BannersGoToTheirPlaceAndTheTargetBannerFollowsThePath()
 	{
 		NewScene();
 		var p1 = NewSquad(0, ELVONEX_PLAYER.PLAYER1, 3);
@@ -254,7 +254,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job3_DistantAttackBouncingSetsClearsAndReportsOnTheMaster()
+	public void DistantAttackBouncingSetsClearsAndReportsOnTheMaster()
 	{
 		NewScene();
 		GameObject net = new GameObject("Net");
@@ -289,7 +289,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job4_SoldiersAreCreatedInsideTheirTileWalkAroundWaterAndShift()
+	public void SoldiersAreCreatedInsideTheirTileWalkAroundWaterAndShift()
 	{
 		ELVONEXTileController[] tiles = NewScene(1);
 		var p1 = NewSquad(0, ELVONEX_PLAYER.PLAYER1, 4);
@@ -356,7 +356,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job5_SoldiersAnimateThroughTheAnimatorOrTheComplexAnimator()
+	public void SoldiersAnimateThroughTheAnimatorOrTheComplexAnimator()
 	{
 		NewScene();
 		var p1 = NewSquad(0, ELVONEX_PLAYER.PLAYER1, 2);
@@ -410,7 +410,7 @@ public class SquadTests
 	}
 
 	[Fact]
-	public void Job6_DeadSoldiersFallOrAreKnockedBackThenFadeAndGo()
+	public void DeadSoldiersFallOrAreKnockedBackThenFadeAndGo()
 	{
 		NewScene();
 		ELVONEXMainConfig.Get().GraphicsSettings.TimeToDestroyPersonAfterDie = 1;
