@@ -27,7 +27,7 @@ public class ConfigSoundAnimTests
 		}
 	}
 
-	// Job 1: a named sound from the config is spawned by the manager, plays at the SFX volume and
+	// A named sound from the config is spawned by the manager, plays at the SFX volume and
 	// destroys itself when its clip ends.
 	[Fact]
 	public void PlaySoundSpawnsOneShotThatEndsItself ()
@@ -60,7 +60,7 @@ public class ConfigSoundAnimTests
 		Assert.False (sound);
 	}
 
-	// Job 1: a looping music object fades the manager's music out while it plays, and hands back
+	// A looping music object fades the manager's music out while it plays, and hands back
 	// to it (fading it in) when it fades out itself.
 	[Fact]
 	public void MusicObjectHandsOverWithManagerMusic ()
@@ -150,7 +150,7 @@ public class ConfigSoundAnimTests
 		return new Sprite[] { Host.CreateSprite ("s0"), Host.CreateSprite ("s1"), Host.CreateSprite ("s2") };
 	}
 
-	// Job 2: the manager drives a registered animator: frames advance by DelayBetweenFrames over
+	// The manager drives a registered animator: frames advance by DelayBetweenFrames over
 	// AnimationSpeed, and the loop waits DelayBetweenLoops before frame 0 comes again.
 	[Fact]
 	public void ManagerAnimatesFramesWithLoopDelay ()
@@ -204,7 +204,7 @@ public class ConfigSoundAnimTests
 		Assert.Equal ("s1", target.sprite.name);
 	}
 
-	// Job 3: the target is activated after the delay, and re-armed with a random delay in range.
+	// The target is activated after the delay, and re-armed with a random delay in range.
 	[Fact]
 	public void TimedActivateFiresAndReArms ()
 	{
@@ -231,7 +231,7 @@ public class ConfigSoundAnimTests
 		Assert.True (target.activeInHierarchy);
 	}
 
-	// Job 3: with FixedTime the object hides after its time while the game is paused, scaled out
+	// With FixedTime the object hides after its time while the game is paused, scaled out
 	// by its activation animation.
 	[Fact]
 	public void TimedDeactivateHidesThroughActivationAnimation ()
@@ -284,7 +284,7 @@ public class ConfigSoundAnimTests
 		return parent;
 	}
 
-	// Job 4: one child is kept, the others are destroyed, and the kept one shows its term's text.
+	// One child is kept, the others are destroyed, and the kept one shows its term's text.
 	[Fact]
 	public void ChildRandomizerKeepsOneLocalizedChild ()
 	{
@@ -327,7 +327,7 @@ public class ConfigSoundAnimTests
 		}
 	}
 
-	// Job 5: BeginMove moves the object along the line, here with a speed ramp from 0 to 2.
+	// BeginMove moves the object along the line, here with a speed ramp from 0 to 2.
 	[Fact]
 	public void SimpleMoverMovesWithSpeedRamp ()
 	{
@@ -351,7 +351,7 @@ public class ConfigSoundAnimTests
 		Assert.True (mover.IsDuringMovement);
 	}
 
-	// Job 6: SaveState writes the state to a file under the persistent data path and a new game
+	// SaveState writes the state to a file under the persistent data path and a new game
 	// loads it back; saving the loaded state gives the same file.
 	[Fact]
 	public void SaveStateRoundTrip ()
