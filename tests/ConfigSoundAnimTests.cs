@@ -8,7 +8,7 @@ public class ConfigSoundAnimTests
 {
 	static string NewSaveDir ()
 	{
-		string dir = Path.Combine (Path.GetTempPath (), "g3-" + System.Guid.NewGuid ().ToString ("N"));
+		string dir = Path.Combine (Path.GetTempPath (), "configtests-" + System.Guid.NewGuid ().ToString ("N"));
 		Application.SetPersistentDataPath (dir);
 		return dir;
 	}

@@ -66,7 +66,7 @@ public class SetupPhaseTests
 	{
 		Host.Reset();
 		Input.SetMouse(false, Vector3.zero);
-		Application.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "g6-" + System.Guid.NewGuid()));
+		Application.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "setuptests-" + System.Guid.NewGuid()));
 		Scene s = new Scene();
 		ELVONEXMainConfig.Get().GameplaySettings.PeopleCapPerSquad = 10;
 		ELVONEXMainConfig.Get().GameplaySettings.GameSpeed = 1.5f;
