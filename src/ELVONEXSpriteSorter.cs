@@ -169,7 +169,7 @@ public class ELVONEXSpriteSorter : MonoBehaviour
 			float CurrentSortingOrder;
 			if (SnapToGround && MyTileUnder && MyTileUnder.TileSpriteRender)
 			{
-				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000);
+				CurrentSortingOrder = -(int)((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting) * 1000);
 				CurrentSortingOrder += -(int)(MyTileUnder.TileSpriteRender.transform.position.x);
 			}
 			else
