@@ -176,7 +176,7 @@ public class ELVONEXPadController : ELVONEXInputController {
 
 	public float GetAxis( PAD_AXIS axis ) {
 		string axisName = string.Empty;
-		float mFlip = 1.0f;
+		float flip = 1.0f;
 
 		// The AMAZON_TV and GENERIC tables, and the Xbox 360 table on macOS, are shifted against
 		// the logical axis names. Each logical axis reads whichever Input Manager axis that device
@@ -205,7 +205,7 @@ public class ELVONEXPadController : ELVONEXInputController {
 
 				case PAD_AXIS.D_Y_AXIS:
 					axisName = "D-Pad X Axis";
-					mFlip = -1.0f;
+					flip = -1.0f;
 					break;
 					
 				case PAD_AXIS.LT:
@@ -402,7 +402,7 @@ public class ELVONEXPadController : ELVONEXInputController {
 			return 0.0f;
 		}
 
-		return Input.GetAxis( InputPrefix + axisName ) * mFlip;
+		return Input.GetAxis( InputPrefix + axisName ) * flip;
 	}
 
 	/// <summary>
@@ -1101,11 +1101,11 @@ public class ELVONEXPadController : ELVONEXInputController {
 			GameObject selObj = EventSystem.current.currentSelectedGameObject;
 
 			if ( selObj && selObj.activeInHierarchy ) {
-				Button b = selObj.GetComponent<Button>();
+				Button button = selObj.GetComponent<Button>();
 
-				if ( b ) {
-					if ( b.enabled && b.interactable ) {
-						b.onClick.Invoke();
+				if ( button ) {
+					if ( button.enabled && button.interactable ) {
+						button.onClick.Invoke();
 					}
 				}
 			}
@@ -1305,22 +1305,22 @@ public class ELVONEXPadController : ELVONEXInputController {
 			}
 
 			if ( MyItemsController && MyItemsController.AllInventoryItemControllers != null && MyItemsController.AllInventoryItemControllers.Length > 0 ) {
-				int iNum = MyItemsController.AllInventoryItemControllers.Length;
+				int itemCount = MyItemsController.AllInventoryItemControllers.Length;
 
 				// In gameplay the D-pad left, down and right act as hotkeys for inventory slots 0,
 				// 1 and 2. Any selected item cancels an ongoing drag.
 				if ( axisDPadX != PrevDPadXAxis && axisDPadX < 0.0f ) {
-					if ( 0 < iNum ) {
+					if ( 0 < itemCount ) {
 						MyItemsController.AllInventoryItemControllers[ 0 ].OnClick();
 					}
 				}
 				else if ( axisDPadY != PrevDPadYAxis && axisDPadY < 0.0f ) {
-					if ( 1 < iNum ) {
+					if ( 1 < itemCount ) {
 						MyItemsController.AllInventoryItemControllers[ 1 ].OnClick();
 					}
 				}
 				else if ( axisDPadX != PrevDPadXAxis && axisDPadX > 0.0f ) {
-					if ( 2 < iNum ) {
+					if ( 2 < itemCount ) {
 						MyItemsController.AllInventoryItemControllers[ 2 ].OnClick();
 					}
 				}
