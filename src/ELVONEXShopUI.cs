@@ -331,7 +331,7 @@ public class ELVONEXShopUI : MonoBehaviour
             Destroy(SBExclamationMarkObject);
         }
 
-        if (WasRebuildContent == false)
+        if (!WasRebuildContent)
         {
             // The selected object's name is remembered so the rebuilt item button with the same
             // NameID gets focus again. Item buttons are named by their NameID for this.
@@ -479,12 +479,12 @@ public class ELVONEXShopUI : MonoBehaviour
                     transformOfTheActiveButton = go.transform;
                 }
 
-                Text GOName = go.transform.FindChild("PageTitle").GetComponent<Text>();
+                Text pageTitle = go.transform.FindChild("PageTitle").GetComponent<Text>();
                 string locText = I2.Loc.ScriptLocalization.Get(SIBC.ShopCategory.Name);
-                GOName.text = locText;
+                pageTitle.text = locText;
                 if (locText.Length <= 0)
                 {
-                    GOName.text = SIBC.ShopCategory.Name;
+                    pageTitle.text = SIBC.ShopCategory.Name;
                 }
 
                 if (SIBC.ShopCategory.NameID != string.Empty)
@@ -547,7 +547,7 @@ public class ELVONEXShopUI : MonoBehaviour
                 GameObject activeSet = go.transform.FindChild("ActiveSet").gameObject;
 
                 Text itemName = go.transform.FindChild("ItemName").GetComponent<Text>();
-                Text amountName = go.transform.FindChild("ItemAmount").GetComponent<Text>();
+                Text amountText = go.transform.FindChild("ItemAmount").GetComponent<Text>();
                 Image icon = go.transform.FindChild("Icon").GetComponent<Image>();
 
                 icon.sprite = itemB.IconSmall;
@@ -597,15 +597,15 @@ public class ELVONEXShopUI : MonoBehaviour
                         quantity = itemState.Quantity;
                     }
                 }
-                amountName.text = "x" + quantity.ToString();
+                amountText.text = "x" + quantity.ToString();
 
                 if (itemB.IsFreshDelivery)
                 {
-                    GameObject obj = Instantiate(ELVONEXStoryMapUI.Get().SmallExclamationMarkPrefab, go.transform.position, Quaternion.identity) as GameObject;
-                    if (obj)
+                    GameObject exclamationMark = Instantiate(ELVONEXStoryMapUI.Get().SmallExclamationMarkPrefab, go.transform.position, Quaternion.identity) as GameObject;
+                    if (exclamationMark)
                     {
-                        obj.transform.parent = go.transform;
-                        obj.transform.localScale = Vector3.one;
+                        exclamationMark.transform.parent = go.transform;
+                        exclamationMark.transform.localScale = Vector3.one;
                     }
                 }
 
