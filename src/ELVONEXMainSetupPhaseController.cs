@@ -482,7 +482,6 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 	/// </summary>
 	private int GetTopBarItemsTypeCountForPlayer(ELVONEX_PLAYER forPlayer)
 	{
-		int ItemsCountAdded = 0;
 		List<string> item_names = new List<string>();
 		
 		ELVONEXSetupPhaseInventory Inventory = GetInventoryForPlayer(forPlayer);
@@ -515,8 +514,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			}
 		}
 		
-		ItemsCountAdded = item_names.Count;
-		return ItemsCountAdded;
+		return item_names.Count;
 	}
 	private int ReloadFreeItemsForPlayer(ELVONEX_PLAYER forPlayer)
 	{
@@ -773,10 +771,8 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		
 		// Get up to date am I items
 		int add_items_count = 0;
-		int add_from_items_old_1 = UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER1);
-		add_items_count += add_from_items_old_1;
-		int add_from_items_old_2 = UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER2);
-		add_items_count += add_from_items_old_2;
+		add_items_count += UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER1);
+		add_items_count += UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER2);
 		
 		// Add my setups in save from my inventory
 		add_items_count += ReloadMySetupsFromSave();
