@@ -926,7 +926,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		List<ELVONEXSetupPhaseItemData> Items = null;
 		if (InventoryForCurrentPlayer != null)
 		{
-			if ((InventoryForCurrentPlayer != null) && (CurrentSelectedSlot) && (CurrentSelectedSlot.GetAssignedPrefab()))
+			if ((CurrentSelectedSlot) && (CurrentSelectedSlot.GetAssignedPrefab()))
 			{
 				CurrentSelectedSlotPrefab = CurrentSelectedSlot.GetAssignedPrefab();
 			}
@@ -943,10 +943,10 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 						continue;
 					}
 					// Lets create new item box in setup choices
-					GameObject BandyItemBox = (GameObject) Instantiate(CB_ItemBoxPrefab);
-					BandyItemBox.SetActive(true);
+					GameObject NewItemBox = (GameObject) Instantiate(CB_ItemBoxPrefab);
+					NewItemBox.SetActive(true);
 					
-					ELVONEXMySetupController elvonexMySetupController = BandyItemBox.GetComponent<ELVONEXMySetupController>();
+					ELVONEXMySetupController elvonexMySetupController = NewItemBox.GetComponent<ELVONEXMySetupController>();
 					string NameOfTheItem = Item.ItemPrefab.name;
 					bool has_custom_name = ((Item.ShopItemLink) && (Item.ShopItemLink.Name.Length > 0));
 					
@@ -976,7 +976,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 					
 					elvonexMySetupController.Ini(NameOfTheItem, Item.AvailableQuantity);
 					
-					BandyItemBox.transform.SetParent(SetupsInInventory.transform, false);
+					NewItemBox.transform.SetParent(SetupsInInventory.transform, false);
 					elvonexMySetupController.MySetupPrefab = Item.ItemPrefab;
 					
 					Item.MySetupController = elvonexMySetupController;
