@@ -650,12 +650,12 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			// leaves nested parts to be destroyed along with their parent.
 			for(int i = (ChildCount - 1) ; i >= 0 ; i--)
 			{
-				Transform go = need_to_del_childs[i];
-				if (	(go.gameObject != UI_SlotPrefab)
-					&&	(go.gameObject != SlotContainer)
-					&&	(go.transform.parent == SlotContainer.transform))
+				Transform child = need_to_del_childs[i];
+				if (	(child.gameObject != UI_SlotPrefab)
+					&&	(child.gameObject != SlotContainer)
+					&&	(child.transform.parent == SlotContainer.transform))
 				{
-					Destroy(go.gameObject);
+					Destroy(child.gameObject);
 				}
 			}
 		}
@@ -908,12 +908,12 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		{
 			for(int i = (ChildCount - 1) ; i >= 0 ; i--)
 			{
-				Transform go = need_to_del_childs[i];
-				if (	(go.gameObject != CB_ItemBoxPrefab)
-					&&	(go.gameObject != SetupsInInventory)
-					&&	(go.transform.parent == SetupsInInventory.transform))
+				Transform child = need_to_del_childs[i];
+				if (	(child.gameObject != CB_ItemBoxPrefab)
+					&&	(child.gameObject != SetupsInInventory)
+					&&	(child.transform.parent == SetupsInInventory.transform))
 				{
-					Destroy(go.gameObject);
+					Destroy(child.gameObject);
 				}
 			}
 		}
@@ -1232,7 +1232,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			}
 		}
 		
-		bool togglesEnibled = false;
+		bool plusEnabled = false;
 		bool minusEnabled = false;
 		// Deselect
 		if (	(GameObjectExtensions.GetActive(ChoiceBox))	|| CurrentSelectedSlot)
@@ -1280,28 +1280,28 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 								// remains and the count is below its cap: the squad cap for
 								// squads, the per-battle limit for items. Buildings never get plus
 								// after one is placed.
-								togglesEnibled = ((CurrentSelectedItemBox.AvailableCount > 0)
+								plusEnabled = ((CurrentSelectedItemBox.AvailableCount > 0)
 								                  && (currentSlot.GetQuantity() < ELVONEXMainConfig.Get().GameplaySettings.PeopleCapPerSquad));
 							}
 							else if (CurrentSelectedItemBox.MySetupPrefab.GetComponent<ELVONEXItem>())
 							{
-								togglesEnibled = ((CurrentSelectedItemBox.AvailableCount > 0)
+								plusEnabled = ((CurrentSelectedItemBox.AvailableCount > 0)
 								                  && (currentSlot.GetQuantity() < CurrentSelectedItemBox.MySetupPrefab.GetComponent<ELVONEXItem>().MaxQuantityToUsePerBattle));
 							}
 							else
 							{
-								togglesEnibled = false;
+								plusEnabled = false;
 							}
 						}
 						else
 						{
-							togglesEnibled = false ;
+							plusEnabled = false ;
 						}
 					}
 					else
 					{
 						// An empty slot accepts any selected good while stock remains.
-						togglesEnibled = (CurrentSelectedItemBox.AvailableCount > 0);
+						plusEnabled = (CurrentSelectedItemBox.AvailableCount > 0);
 					}
 				}
 			}
@@ -1344,7 +1344,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		// Setup amount controls
 		if (AB_PlusButton)
 		{
-			AB_PlusButton.interactable = togglesEnibled;
+			AB_PlusButton.interactable = plusEnabled;
 		}
 		if (AB_MinusButton)
 		{
