@@ -482,7 +482,6 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 	/// </summary>
 	private int GetTopBarItemsTypeCountForPlayer(ELVONEX_PLAYER forPlayer)
 	{
-		int ItemsCountAdded = 0;
 		List<string> item_names = new List<string>();
 		
 		ELVONEXSetupPhaseInventory Inventory = GetInventoryForPlayer(forPlayer);
@@ -515,8 +514,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			}
 		}
 		
-		ItemsCountAdded = item_names.Count;
-		return ItemsCountAdded;
+		return item_names.Count;
 	}
 	private int ReloadFreeItemsForPlayer(ELVONEX_PLAYER forPlayer)
 	{
@@ -652,12 +650,12 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			// leaves nested parts to be destroyed along with their parent.
 			for(int i = (ChildCount - 1) ; i >= 0 ; i--)
 			{
-				Transform go = need_to_del_childs[i];
-				if (	(go.gameObject != UI_SlotPrefab)
-					&&	(go.gameObject != SlotContainer)
-					&&	(go.transform.parent == SlotContainer.transform))
+				Transform child = need_to_del_childs[i];
+				if (	(child.gameObject != UI_SlotPrefab)
+					&&	(child.gameObject != SlotContainer)
+					&&	(child.transform.parent == SlotContainer.transform))
 				{
-					Destroy(go.gameObject);
+					Destroy(child.gameObject);
 				}
 			}
 		}
@@ -773,10 +771,8 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		
 		// Get up to date am I items
 		int add_items_count = 0;
-		int add_from_items_old_1 = UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER1);
-		add_items_count += add_from_items_old_1;
-		int add_from_items_old_2 = UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER2);
-		add_items_count += add_from_items_old_2;
+		add_items_count += UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER1);
+		add_items_count += UpdateStateOfItemsInventoryInSetupPhaseForPlayer(ELVONEX_PLAYER.PLAYER2);
 		
 		// Add my setups in save from my inventory
 		add_items_count += ReloadMySetupsFromSave();
@@ -912,12 +908,12 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		{
 			for(int i = (ChildCount - 1) ; i >= 0 ; i--)
 			{
-				Transform go = need_to_del_childs[i];
-				if (	(go.gameObject != CB_ItemBoxPrefab)
-					&&	(go.gameObject != SetupsInInventory)
-					&&	(go.transform.parent == SetupsInInventory.transform))
+				Transform child = need_to_del_childs[i];
+				if (	(child.gameObject != CB_ItemBoxPrefab)
+					&&	(child.gameObject != SetupsInInventory)
+					&&	(child.transform.parent == SetupsInInventory.transform))
 				{
-					Destroy(go.gameObject);
+					Destroy(child.gameObject);
 				}
 			}
 		}
@@ -930,7 +926,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		List<ELVONEXSetupPhaseItemData> Items = null;
 		if (InventoryForCurrentPlayer != null)
 		{
-			if ((InventoryForCurrentPlayer != null) && (CurrentSelectedSlot) && (CurrentSelectedSlot.GetAssignedPrefab()))
+			if ((CurrentSelectedSlot) && (CurrentSelectedSlot.GetAssignedPrefab()))
 			{
 				CurrentSelectedSlotPrefab = CurrentSelectedSlot.GetAssignedPrefab();
 			}
@@ -947,10 +943,10 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 						continue;
 					}
 					// Lets create new item box in setup choices
-					GameObject BandyItemBox = (GameObject) Instantiate(CB_ItemBoxPrefab);
-					BandyItemBox.SetActive(true);
+					GameObject NewItemBox = (GameObject) Instantiate(CB_ItemBoxPrefab);
+					NewItemBox.SetActive(true);
 					
-					ELVONEXMySetupController elvonexMySetupController = BandyItemBox.GetComponent<ELVONEXMySetupController>();
+					ELVONEXMySetupController elvonexMySetupController = NewItemBox.GetComponent<ELVONEXMySetupController>();
 					string NameOfTheItem = Item.ItemPrefab.name;
 					bool has_custom_name = ((Item.ShopItemLink) && (Item.ShopItemLink.Name.Length > 0));
 					
@@ -980,7 +976,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 					
 					elvonexMySetupController.Ini(NameOfTheItem, Item.AvailableQuantity);
 					
-					BandyItemBox.transform.SetParent(SetupsInInventory.transform, false);
+					NewItemBox.transform.SetParent(SetupsInInventory.transform, false);
 					elvonexMySetupController.MySetupPrefab = Item.ItemPrefab;
 					
 					Item.MySetupController = elvonexMySetupController;
@@ -1236,7 +1232,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 			}
 		}
 		
-		bool togglesEnibled = false;
+		bool plusEnabled = false;
 		bool minusEnabled = false;
 		// Deselect
 		if (	(GameObjectExtensions.GetActive(ChoiceBox))	|| CurrentSelectedSlot)
@@ -1284,28 +1280,28 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 								// remains and the count is below its cap: the squad cap for
 								// squads, the per-battle limit for items. Buildings never get plus
 								// after one is placed.
-								togglesEnibled = ((CurrentSelectedItemBox.AvailableCount > 0)
+								plusEnabled = ((CurrentSelectedItemBox.AvailableCount > 0)
 								                  && (currentSlot.GetQuantity() < ELVONEXMainConfig.Get().GameplaySettings.PeopleCapPerSquad));
 							}
 							else if (CurrentSelectedItemBox.MySetupPrefab.GetComponent<ELVONEXItem>())
 							{
-								togglesEnibled = ((CurrentSelectedItemBox.AvailableCount > 0)
+								plusEnabled = ((CurrentSelectedItemBox.AvailableCount > 0)
 								                  && (currentSlot.GetQuantity() < CurrentSelectedItemBox.MySetupPrefab.GetComponent<ELVONEXItem>().MaxQuantityToUsePerBattle));
 							}
 							else
 							{
-								togglesEnibled = false;
+								plusEnabled = false;
 							}
 						}
 						else
 						{
-							togglesEnibled = false ;
+							plusEnabled = false ;
 						}
 					}
 					else
 					{
 						// An empty slot accepts any selected good while stock remains.
-						togglesEnibled = (CurrentSelectedItemBox.AvailableCount > 0);
+						plusEnabled = (CurrentSelectedItemBox.AvailableCount > 0);
 					}
 				}
 			}
@@ -1348,7 +1344,7 @@ public class ELVONEXMainSetupPhaseController : MonoBehaviour
 		// Setup amount controls
 		if (AB_PlusButton)
 		{
-			AB_PlusButton.interactable = togglesEnibled;
+			AB_PlusButton.interactable = plusEnabled;
 		}
 		if (AB_MinusButton)
 		{
