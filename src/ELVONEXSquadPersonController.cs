@@ -386,12 +386,10 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 									Vector3 direction = secondPoint - firstPoint;
 									float linearK = direction.y / direction.x;
 									Vector3 tempPersonPos = personPos - firstPoint;
-									{
-										// Moves the test point 0.01 up, so a point lying exactly
-										// on the edge still counts as above it and gets pushed
-										// below it.
-										tempPersonPos.y += 0.01f; //толшина сэмпла, на который будет перенесен персонаж
-									}
+									// Moves the test point 0.01 up, so a point lying exactly
+									// on the edge still counts as above it and gets pushed
+									// below it.
+									tempPersonPos.y += 0.01f; //толшина сэмпла, на который будет перенесен персонаж
 									float y = linearK * tempPersonPos.x;
 									if (tempPersonPos.y > y)
 									{
@@ -1257,9 +1255,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		// StartPos turns the snapped point into a direction vector used only to pick the walk
 		// animation.
 		Vector3 endStartDir = ELVONEXWorldController.Get().SnapToPossibleDir(StartPos, DestPos);
-		{
-			endStartDir = endStartDir - StartPos;
-		}
+		endStartDir = endStartDir - StartPos;
 		// Encodes each axis as 0, 1 or 2: for x, 0 is left, 1 is no movement (under 0.0001), 2 is
 		// right. For y the mapping is reversed, so 0 is up and 2 is down.
 		int moveXOrder = Mathf.Abs(endStartDir.x) > 0.0001f ? endStartDir.x > 0f ? 2 : 0 : 1;
@@ -1503,7 +1499,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		{
 			InDistantCombat = combat;
 			// MySquad is read here without a null check, so distant combat requires a squad.
-			if (IsMyAnimator && gameObject.GetActive() && (!(MySquad.WatchTowerDistantAttacks)))
+			if (IsMyAnimator && gameObject.GetActive() && !MySquad.WatchTowerDistantAttacks)
 			{
 				if (MyAnimator.enabled)
 					MyAnimator.SetBool("DistantCombat", InDistantCombat);
@@ -2189,10 +2185,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 
 							thisParabolicMove.Ini();
 							thisParabolicMove.SetStartPos(RealPosBeforeKill);
-							{
-								thisParabolicMove.DestinationPlace.y +=
-									RealPosBeforeKill.y - thisParabolicMove.transform.position.y;
-							}
+							thisParabolicMove.DestinationPlace.y +=
+								RealPosBeforeKill.y - thisParabolicMove.transform.position.y;
 						}
 					}
 					if (hasParabolicMove)
@@ -2471,8 +2465,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					if (ShadowUnderPersonObject != null)
 					{
 						NewPos.x = CurrentAnimPersonPos.x;
-						Vector3 tempPosShadow = VisualPersonObject.transform.position;
-						NewPos.y = tempPosShadow.y;
+						NewPos.y = VisualPersonObject.transform.position.y;
 						if (IsDie)
 						{
 							if (HaveTileUnderPerson)
@@ -2743,7 +2736,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			if (KillFromSide.x != -666f)
 			{
 				KillSign = KillFromSide.x;
-				KillSign = Mathf.Clamp((float)Mathf.RoundToInt(KillSign), -1f, 1f);
+				KillSign = Mathf.Clamp(Mathf.RoundToInt(KillSign), -1f, 1f);
 			}
 			else if (InDig)
 			{
@@ -2797,7 +2790,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					{
 						Sign = 1f;
 					}
-					if ((MySquad.SquadFlag) && MySquad.IsDuringCombat && !MySquad.EnemyIsDragon && !MySquad.CanMeleeWithHis)
+					if (MySquad.SquadFlag && MySquad.IsDuringCombat && !MySquad.EnemyIsDragon && !MySquad.CanMeleeWithHis)
 					{
 						if (MySquad.SquadFlag.transform.position.x > MySquad.CurrentPosition.x)
 						{
