@@ -423,7 +423,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					
 					Vector2 destposMove = new Vector2(personPos.x, personPos.y);
 					Vector2 changeToDest = destposMove;
-					bool wereutchanged2 = false;
+					bool foundCrossing = false;
 					float minDist = 9999f;
 					foreach (ELVONEXSpriteSorter sorter in allSpriteSorters)
 					{
@@ -462,7 +462,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 														changeToDest = intersection;
 														changeToDest.y -= 0.01f;
 														minDist = distTilePlayerOld;
-														wereutchanged2 = true;
+														foundCrossing = true;
 													}
 												}
 											}
@@ -476,7 +476,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					// The first pass's push is applied as a delta. If the second pass found a
 					// crossing, it overrides the offset with one relative to the building tile.
 					MoveOffset += personPos - originalPersonPos;
-					if (wereutchanged2)
+					if (foundCrossing)
 					{
 						MoveOffset.x = changeToDest.x - PosPersonBuilding.x;
 						MoveOffset.y = changeToDest.y - PosPersonBuilding.y;
@@ -846,9 +846,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				}
 				else
 				{
-					// Despite its name, this holds the elapsed move time in seconds, not a
-					// percentage.
-					float PassedTimePercent = TimeToMove - RemainingTimeToMove;
+					float PassedMoveTime = TimeToMove - RemainingTimeToMove;
 					if (IsGoDiagonal)
 					{
 						// During the first half of the move time, the person heads toward the
@@ -885,8 +883,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					}
 					// Distance covered is v0*t + a*t²/2, with t as elapsed seconds. Example:
 					// BeginSpeed 1, EndSpeed 1, t 0.3 gives 0.3 units along Dir.
-					float speed = BeginSpeed * PassedTimePercent + Acceleration * PassedTimePercent * PassedTimePercent * 0.5f;
-					Vector3 NewPos = StartPos + Dir * speed;
+					float distance = BeginSpeed * PassedMoveTime + Acceleration * PassedMoveTime * PassedMoveTime * 0.5f;
+					Vector3 NewPos = StartPos + Dir * distance;
 					// If the interpolated point falls on water or on a tile that cannot be
 					// entered, the point is pushed out to just past that tile's edge, so the
 					// person slides around the tile rather than standing on it.
@@ -897,41 +895,41 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 						{
 								Vector3 tilePos = tileUnderNewPos.Position;
 								Vector2 NewPos2D = new Vector2(NewPos.x, NewPos.y);
-								Vector2 CornerPos2D = new Vector2(tilePos.x, tilePos.y);
-								Vector2 DirToCorner = CornerPos2D - NewPos2D;
-								if (DirToCorner.magnitude > 0.0001f)
+								Vector2 TileCenter2D = new Vector2(tilePos.x, tilePos.y);
+								Vector2 DirToCenter = TileCenter2D - NewPos2D;
+								if (DirToCenter.magnitude > 0.0001f)
 								{
-									Vector2 DirToEdge = NewPos2D - CornerPos2D;
-									Vector2 DirToEdgeMultiplied = DirToEdge.normalized * 1f;
+									Vector2 DirToEdge = NewPos2D - TileCenter2D;
+									Vector2 DirToEdgeNormalized = DirToEdge.normalized;
 									// 0.501 is half a tile plus a margin, so the pushed point ends
 									// up outside a unit tile centred at Position.
 									float defaultRadius = 0.501f;
-									if (Mathf.Abs(DirToEdgeMultiplied.x) <= Mathf.Abs(DirToEdgeMultiplied.y))
+									if (Mathf.Abs(DirToEdgeNormalized.x) <= Mathf.Abs(DirToEdgeNormalized.y))
 									{
 										// The coordinate along the edge keeps the direction's
 										// share scaled by sqrt(2) times the radius. The
 										// perpendicular coordinate is pinned to the edge.
-										NewPos.x = CornerPos2D.x + DirToEdgeMultiplied.x * Mathf.Sqrt(2f) * defaultRadius;
-										if (DirToEdgeMultiplied.y >= 0f)
+										NewPos.x = TileCenter2D.x + DirToEdgeNormalized.x * Mathf.Sqrt(2f) * defaultRadius;
+										if (DirToEdgeNormalized.y >= 0f)
 										{
-											NewPos.y = CornerPos2D.y + defaultRadius;
+											NewPos.y = TileCenter2D.y + defaultRadius;
 										}
 										else
 										{
-											NewPos.y = CornerPos2D.y - defaultRadius;
+											NewPos.y = TileCenter2D.y - defaultRadius;
 										}
 									}
 									else
 									{
-										if (DirToEdgeMultiplied.x >= 0f)
+										if (DirToEdgeNormalized.x >= 0f)
 										{
-											NewPos.x = CornerPos2D.x + defaultRadius;
+											NewPos.x = TileCenter2D.x + defaultRadius;
 										}
 										else
 										{
-											NewPos.x = CornerPos2D.x - defaultRadius;
+											NewPos.x = TileCenter2D.x - defaultRadius;
 										}
-										NewPos.y = CornerPos2D.y + DirToEdgeMultiplied.y * Mathf.Sqrt(2f) * defaultRadius;
+										NewPos.y = TileCenter2D.y + DirToEdgeNormalized.y * Mathf.Sqrt(2f) * defaultRadius;
 									}
 									// If one axis did not change, the step is lerped, with the
 									// per-frame factor clamped between 0.0167 and 1, to avoid a
@@ -1314,7 +1312,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		timeToMove *= distTile;
 		RemainingTimeToActive = RemainingTimeToMove = TimeToMove = timeToMove;
 		// distTile is reset to 1 so the speeds stay as plain multipliers. Dir is unit length, so
-		// "speed" in Tick is a distance along Dir, not a velocity.
+		// the distance computed in Tick is measured along Dir.
 		distTile = 1f;
 		BeginSpeed = beginSpeedMult * distTile;
 		EndSpeed = endSpeedMult * distTile;
@@ -2625,12 +2623,12 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				// Alpha goes from 1 to 0 over the fade time after the start delay. Example: a
 				// start of 1.25 and a length of 1.25 give 0.5 at 1.875.
 				float alphaMultiplier = Mathf.Clamp(1f - ((AfterDieTimer - TimeToStartFadeOutAfterDie) / TimeToFadeOutAfterDie), 0f, 1f);
-				Color personCapColor = DefaultPersonColor;
-				personCapColor.a = alphaMultiplier;
-				SetDefaultPersonColor(personCapColor);
-				personCapColor = OriginalDefaultPersonColor;
-				personCapColor.a = alphaMultiplier;
-				OriginalDefaultPersonColor = personCapColor;
+				Color fadedColor = DefaultPersonColor;
+				fadedColor.a = alphaMultiplier;
+				SetDefaultPersonColor(fadedColor);
+				fadedColor = OriginalDefaultPersonColor;
+				fadedColor.a = alphaMultiplier;
+				OriginalDefaultPersonColor = fadedColor;
 				AnimPersonRender.color = DefaultPersonColor;
 			}
         }
