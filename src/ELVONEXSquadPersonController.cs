@@ -359,7 +359,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				{
 					Vector3 personPos = MoveOffset + PosPersonBuilding;
 					Vector3 originalPersonPos = personPos;
-					bool wereutchanged = false;
 					foreach (ELVONEXSpriteSorter sorter in allSpriteSorters)
 					{
 						if (sorter != null && sorter.PointsOfResortingEdges.Count > 1)
@@ -397,7 +396,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 										// local x 0.2 gives an edge height of 0.1, so local y 0.3
 										// moves down by 0.2.
 										personPos.y += y - tempPersonPos.y;
-										wereutchanged = true;
 										if (!stop)
 										{
 											stop = true;
@@ -1617,8 +1615,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			{
 				ChangeVisibleTimer -= Time.unscaledDeltaTime;
 			}
-			// Interpolate over the period of a duration.
-			float bauValue = Mathf.Clamp(ChangeVisibleTimer, 0f, MaxChangeVisibleTimer) / MaxChangeVisibleTimer;
 			// When the period has elapsed, deactivate the game object as necessary.
 			if (ChangeVisibleTimer <= 0 || 
 				ChangeVisibleTimer >= MaxChangeVisibleTimer)
@@ -2258,11 +2254,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 
 						TileUnderPersonPosBeforeKill.y = TileUnderPerson.SpriteLocalPosition.y;
 
-						bool HaveIsDie = false;
 						if (IsDie && MySorter.SnapToGround)
 						{
-							HaveIsDie = true;
-
 							if (TileUnderPerson.IsWater && !IsExplodeDie)
 							{
 								DrowningTimer += Time.deltaTime;
