@@ -359,7 +359,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				{
 					Vector3 personPos = MoveOffset + PosPersonBuilding;
 					Vector3 originalPersonPos = personPos;
-					bool wereutchanged = false;
 					foreach (ELVONEXSpriteSorter sorter in allSpriteSorters)
 					{
 						if (sorter != null && sorter.PointsOfResortingEdges.Count > 1)
@@ -386,12 +385,10 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 									Vector3 direction = secondPoint - firstPoint;
 									float linearK = direction.y / direction.x;
 									Vector3 tempPersonPos = personPos - firstPoint;
-									{
-										// Moves the test point 0.01 up, so a point lying exactly
-										// on the edge still counts as above it and gets pushed
-										// below it.
-										tempPersonPos.y += 0.01f; //толшина сэмпла, на который будет перенесен персонаж
-									}
+									// Moves the test point 0.01 up, so a point lying exactly
+									// on the edge still counts as above it and gets pushed
+									// below it.
+									tempPersonPos.y += 0.01f; //толшина сэмпла, на который будет перенесен персонаж
 									float y = linearK * tempPersonPos.x;
 									if (tempPersonPos.y > y)
 									{
@@ -399,7 +396,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 										// local x 0.2 gives an edge height of 0.1, so local y 0.3
 										// moves down by 0.2.
 										personPos.y += y - tempPersonPos.y;
-										wereutchanged = true;
 										if (!stop)
 										{
 											stop = true;
@@ -425,7 +421,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					
 					Vector2 destposMove = new Vector2(personPos.x, personPos.y);
 					Vector2 changeToDest = destposMove;
-					bool wereutchanged2 = false;
+					bool foundCrossing = false;
 					float minDist = 9999f;
 					foreach (ELVONEXSpriteSorter sorter in allSpriteSorters)
 					{
@@ -464,7 +460,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 														changeToDest = intersection;
 														changeToDest.y -= 0.01f;
 														minDist = distTilePlayerOld;
-														wereutchanged2 = true;
+														foundCrossing = true;
 													}
 												}
 											}
@@ -478,7 +474,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					// The first pass's push is applied as a delta. If the second pass found a
 					// crossing, it overrides the offset with one relative to the building tile.
 					MoveOffset += personPos - originalPersonPos;
-					if (wereutchanged2)
+					if (foundCrossing)
 					{
 						MoveOffset.x = changeToDest.x - PosPersonBuilding.x;
 						MoveOffset.y = changeToDest.y - PosPersonBuilding.y;
@@ -848,9 +844,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				}
 				else
 				{
-					// Despite its name, this holds the elapsed move time in seconds, not a
-					// percentage.
-					float PassedTimePercent = TimeToMove - RemainingTimeToMove;
+					float PassedMoveTime = TimeToMove - RemainingTimeToMove;
 					if (IsGoDiagonal)
 					{
 						// During the first half of the move time, the person heads toward the
@@ -887,8 +881,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					}
 					// Distance covered is v0*t + a*t²/2, with t as elapsed seconds. Example:
 					// BeginSpeed 1, EndSpeed 1, t 0.3 gives 0.3 units along Dir.
-					float speed = BeginSpeed * PassedTimePercent + Acceleration * PassedTimePercent * PassedTimePercent * 0.5f;
-					Vector3 NewPos = StartPos + Dir * speed;
+					float distance = BeginSpeed * PassedMoveTime + Acceleration * PassedMoveTime * PassedMoveTime * 0.5f;
+					Vector3 NewPos = StartPos + Dir * distance;
 					// If the interpolated point falls on water or on a tile that cannot be
 					// entered, the point is pushed out to just past that tile's edge, so the
 					// person slides around the tile rather than standing on it.
@@ -899,41 +893,41 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 						{
 								Vector3 tilePos = tileUnderNewPos.Position;
 								Vector2 NewPos2D = new Vector2(NewPos.x, NewPos.y);
-								Vector2 CornerPos2D = new Vector2(tilePos.x, tilePos.y);
-								Vector2 DirToCorner = CornerPos2D - NewPos2D;
-								if (DirToCorner.magnitude > 0.0001f)
+								Vector2 TileCenter2D = new Vector2(tilePos.x, tilePos.y);
+								Vector2 DirToCenter = TileCenter2D - NewPos2D;
+								if (DirToCenter.magnitude > 0.0001f)
 								{
-									Vector2 DirToEdge = NewPos2D - CornerPos2D;
-									Vector2 DirToEdgeMultiplied = DirToEdge.normalized * 1f;
+									Vector2 DirToEdge = NewPos2D - TileCenter2D;
+									Vector2 DirToEdgeNormalized = DirToEdge.normalized;
 									// 0.501 is half a tile plus a margin, so the pushed point ends
 									// up outside a unit tile centred at Position.
 									float defaultRadius = 0.501f;
-									if (Mathf.Abs(DirToEdgeMultiplied.x) <= Mathf.Abs(DirToEdgeMultiplied.y))
+									if (Mathf.Abs(DirToEdgeNormalized.x) <= Mathf.Abs(DirToEdgeNormalized.y))
 									{
 										// The coordinate along the edge keeps the direction's
 										// share scaled by sqrt(2) times the radius. The
 										// perpendicular coordinate is pinned to the edge.
-										NewPos.x = CornerPos2D.x + DirToEdgeMultiplied.x * Mathf.Sqrt(2f) * defaultRadius;
-										if (DirToEdgeMultiplied.y >= 0f)
+										NewPos.x = TileCenter2D.x + DirToEdgeNormalized.x * Mathf.Sqrt(2f) * defaultRadius;
+										if (DirToEdgeNormalized.y >= 0f)
 										{
-											NewPos.y = CornerPos2D.y + defaultRadius;
+											NewPos.y = TileCenter2D.y + defaultRadius;
 										}
 										else
 										{
-											NewPos.y = CornerPos2D.y - defaultRadius;
+											NewPos.y = TileCenter2D.y - defaultRadius;
 										}
 									}
 									else
 									{
-										if (DirToEdgeMultiplied.x >= 0f)
+										if (DirToEdgeNormalized.x >= 0f)
 										{
-											NewPos.x = CornerPos2D.x + defaultRadius;
+											NewPos.x = TileCenter2D.x + defaultRadius;
 										}
 										else
 										{
-											NewPos.x = CornerPos2D.x - defaultRadius;
+											NewPos.x = TileCenter2D.x - defaultRadius;
 										}
-										NewPos.y = CornerPos2D.y + DirToEdgeMultiplied.y * Mathf.Sqrt(2f) * defaultRadius;
+										NewPos.y = TileCenter2D.y + DirToEdgeNormalized.y * Mathf.Sqrt(2f) * defaultRadius;
 									}
 									// If one axis did not change, the step is lerped, with the
 									// per-frame factor clamped between 0.0167 and 1, to avoid a
@@ -1257,9 +1251,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		// StartPos turns the snapped point into a direction vector used only to pick the walk
 		// animation.
 		Vector3 endStartDir = ELVONEXWorldController.Get().SnapToPossibleDir(StartPos, DestPos);
-		{
-			endStartDir = endStartDir - StartPos;
-		}
+		endStartDir = endStartDir - StartPos;
 		// Encodes each axis as 0, 1 or 2: for x, 0 is left, 1 is no movement (under 0.0001), 2 is
 		// right. For y the mapping is reversed, so 0 is up and 2 is down.
 		int moveXOrder = Mathf.Abs(endStartDir.x) > 0.0001f ? endStartDir.x > 0f ? 2 : 0 : 1;
@@ -1318,7 +1310,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		timeToMove *= distTile;
 		RemainingTimeToActive = RemainingTimeToMove = TimeToMove = timeToMove;
 		// distTile is reset to 1 so the speeds stay as plain multipliers. Dir is unit length, so
-		// "speed" in Tick is a distance along Dir, not a velocity.
+		// the distance computed in Tick is measured along Dir.
 		distTile = 1f;
 		BeginSpeed = beginSpeedMult * distTile;
 		EndSpeed = endSpeedMult * distTile;
@@ -1503,7 +1495,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 		{
 			InDistantCombat = combat;
 			// MySquad is read here without a null check, so distant combat requires a squad.
-			if (IsMyAnimator && gameObject.GetActive() && (!(MySquad.WatchTowerDistantAttacks)))
+			if (IsMyAnimator && gameObject.GetActive() && !MySquad.WatchTowerDistantAttacks)
 			{
 				if (MyAnimator.enabled)
 					MyAnimator.SetBool("DistantCombat", InDistantCombat);
@@ -1623,8 +1615,6 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			{
 				ChangeVisibleTimer -= Time.unscaledDeltaTime;
 			}
-			// Interpolate over the period of a duration.
-			float bauValue = Mathf.Clamp(ChangeVisibleTimer, 0f, MaxChangeVisibleTimer) / MaxChangeVisibleTimer;
 			// When the period has elapsed, deactivate the game object as necessary.
 			if (ChangeVisibleTimer <= 0 || 
 				ChangeVisibleTimer >= MaxChangeVisibleTimer)
@@ -2189,10 +2179,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 
 							thisParabolicMove.Ini();
 							thisParabolicMove.SetStartPos(RealPosBeforeKill);
-							{
-								thisParabolicMove.DestinationPlace.y +=
-									RealPosBeforeKill.y - thisParabolicMove.transform.position.y;
-							}
+							thisParabolicMove.DestinationPlace.y +=
+								RealPosBeforeKill.y - thisParabolicMove.transform.position.y;
 						}
 					}
 					if (hasParabolicMove)
@@ -2266,11 +2254,8 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 
 						TileUnderPersonPosBeforeKill.y = TileUnderPerson.SpriteLocalPosition.y;
 
-						bool HaveIsDie = false;
 						if (IsDie && MySorter.SnapToGround)
 						{
-							HaveIsDie = true;
-
 							if (TileUnderPerson.IsWater && !IsExplodeDie)
 							{
 								DrowningTimer += Time.deltaTime;
@@ -2471,8 +2456,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					if (ShadowUnderPersonObject != null)
 					{
 						NewPos.x = CurrentAnimPersonPos.x;
-						Vector3 tempPosShadow = VisualPersonObject.transform.position;
-						NewPos.y = tempPosShadow.y;
+						NewPos.y = VisualPersonObject.transform.position.y;
 						if (IsDie)
 						{
 							if (HaveTileUnderPerson)
@@ -2632,12 +2616,12 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 				// Alpha goes from 1 to 0 over the fade time after the start delay. Example: a
 				// start of 1.25 and a length of 1.25 give 0.5 at 1.875.
 				float alphaMultiplier = Mathf.Clamp(1f - ((AfterDieTimer - TimeToStartFadeOutAfterDie) / TimeToFadeOutAfterDie), 0f, 1f);
-				Color personCapColor = DefaultPersonColor;
-				personCapColor.a = alphaMultiplier;
-				SetDefaultPersonColor(personCapColor);
-				personCapColor = OriginalDefaultPersonColor;
-				personCapColor.a = alphaMultiplier;
-				OriginalDefaultPersonColor = personCapColor;
+				Color fadedColor = DefaultPersonColor;
+				fadedColor.a = alphaMultiplier;
+				SetDefaultPersonColor(fadedColor);
+				fadedColor = OriginalDefaultPersonColor;
+				fadedColor.a = alphaMultiplier;
+				OriginalDefaultPersonColor = fadedColor;
 				AnimPersonRender.color = DefaultPersonColor;
 			}
         }
@@ -2743,7 +2727,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 			if (KillFromSide.x != -666f)
 			{
 				KillSign = KillFromSide.x;
-				KillSign = Mathf.Clamp((float)Mathf.RoundToInt(KillSign), -1f, 1f);
+				KillSign = Mathf.Clamp(Mathf.RoundToInt(KillSign), -1f, 1f);
 			}
 			else if (InDig)
 			{
@@ -2797,7 +2781,7 @@ public class ELVONEXSquadPersonController : MonoBehaviour
 					{
 						Sign = 1f;
 					}
-					if ((MySquad.SquadFlag) && MySquad.IsDuringCombat && !MySquad.EnemyIsDragon && !MySquad.CanMeleeWithHis)
+					if (MySquad.SquadFlag && MySquad.IsDuringCombat && !MySquad.EnemyIsDragon && !MySquad.CanMeleeWithHis)
 					{
 						if (MySquad.SquadFlag.transform.position.x > MySquad.CurrentPosition.x)
 						{
