@@ -475,9 +475,9 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                         SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, t + FlagPosOffset, delta_time * 5);
 
                         OffsetFlagForPeople = true;
-                        // Each layout jumps to X so that exactly one of them sets the position in
-                        // a frame.
-                        goto X;
+                        // Each layout jumps to SetFlagDestination so that exactly one of them
+                        // sets the position in a frame.
+                        goto SetFlagDestination;
                     }
                 }
             }
@@ -504,7 +504,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                     SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, OldPosMove + FlagPosOffset, delta_time * 5);
 
                     OffsetFlagForPeople = true;
-                    goto X;
+                    goto SetFlagDestination;
                 }
             }
 
@@ -531,7 +531,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                 SquadFlag.transform.position = Vector3.Lerp(Vector3.Lerp(SquadFlag.transform.position, t1 + FlagPosOffset, delta_time * 5), t2 + FlagPosOffset, Mathf.Clamp(TimeOfMove, 0, 1));
 
                 MoveForward = true;
-                goto X;
+                goto SetFlagDestination;
 
             }
 
@@ -547,7 +547,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
             OffsetFlagForPeople = true;
 
-            X:
+            SetFlagDestination:
 
             SquadFlag.DestPosition = target_flag_pos;
 
@@ -618,7 +618,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                         // squads stand on it.
                         if (hex_controller.Player == Player && hex_controller.BuildingOnTile && //Priority for building
                             !hex_controller.BuildingOnTile.Incomplete && hex_controller.BuildingOnTile.HelperSquadMorph) {
-                            goto X;
+                            goto StopIfBlocked;
                         }
 
                         foreach (var sq in hex_controller.SquadsList) {
@@ -631,7 +631,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                             }
                         }
                     }
-                    X:
+                    StopIfBlocked:
                     if (Break) {
                         break;
                     }
