@@ -575,13 +575,12 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                     )
                     || (InactivePeople.Count > 0 && !MoveForward && target_flag_pos.y != SquadFlag.transform.position.y))
                 ? 1 : 0) != PrevShouldFlagBeOver) {
-                SquadFlag.SetToBeOver(((IsSelected ||
+                SquadFlag.SetToBeOver((IsSelected ||
                     (SquadFlag.TileUnder && SquadFlag.TileUnder.ResourceOnTile) ||
                         ((OffsetFlagForPeople || MoveForward) &&
                             (IsJustReachTileCount > 0 || (Path.Count <= 0 && SquadFlag.TileUnder == SquadTile))
                         )
-                        || (InactivePeople.Count > 0 && !MoveForward && target_flag_pos.y != SquadFlag.transform.position.y))
-                    ? true : false), false);
+                        || (InactivePeople.Count > 0 && !MoveForward && target_flag_pos.y != SquadFlag.transform.position.y)), false);
                 PrevShouldFlagBeOver = ((IsSelected ||
                     (SquadFlag.TileUnder && SquadFlag.TileUnder.ResourceOnTile) ||
                         ((OffsetFlagForPeople || MoveForward) &&
@@ -603,14 +602,14 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             if (MovementPath.Count > 0) {
                 IsTargetSquadBlock = true;
                 Vector3 t;
-                // MovementPath entries are cast to Vector3; the target starts at the first entry
-                // and moves forward until it reaches a blocking tile.
-                target_final_tile_pos = t = (Vector3)MovementPath[0];
+                // The target starts at the first MovementPath entry and moves forward until it
+                // reaches a blocking tile.
+                target_final_tile_pos = t = MovementPath[0];
                 int TargetSquadBlockIndex = -1;
 
                 for (int i = 0; i < MovementPath.Count; ++i) {
                     bool Break = false;
-                    t = (Vector3)MovementPath[i];
+                    t = MovementPath[i];
                     ELVONEXTileController hex_controller = ELVONEXWorldController.Get().GetTileControllerAt(t);
                     if (hex_controller && hex_controller.SquadsList.Count > 0) {
 
@@ -659,7 +658,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                     }
                     for (int i = 0; i < Path.Count; i++) {
                         ELVONEXLineDrawer.PathVertex t2 = new ELVONEXLineDrawer.PathVertex();
-                        t2.Position = (Vector3)Path[i];
+                        t2.Position = Path[i];
                         t2.Position.z = this.transform.position.z;
                         t2.Correct = true;
                         if (t1 != null) {
@@ -739,7 +738,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             Vector3 MovementTargetFlagOffsetPos = new Vector3(0, 0, 0);
 
             bool bonus_offset = false;
-            bool restore_lineage = false;
+            bool has_stacked_flags = false;
             float building_local_pos_offset = 0;
             int squads_on_tile = 0;
 
@@ -768,7 +767,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
                                 squads_on_tile += 1;
 
-                                restore_lineage = true;
+                                has_stacked_flags = true;
                             }
                         }
                     }
@@ -778,8 +777,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             bool showFlag = true;
             if (target_hex_controller) {
                 bool building_offset = target_hex_controller.BuildingOnTile && !target_hex_controller.BuildingOnTile.HasSquad;
-                // The repeated restore_lineage only checks the same flag twice.
-                if (restore_lineage && restore_lineage) {
+                if (has_stacked_flags) {
                     // When more than one banner stacks here, this one is hidden and the offset is
                     // counted for one banner only.
                     if (squads_on_tile > 1) {
