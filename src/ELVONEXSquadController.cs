@@ -450,7 +450,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                 }
             }
 
-            Vector3 story_sprite_position = SquadTile.SpritePosition;
+            Vector3 tile_sprite_position = SquadTile.SpritePosition;
             if (SquadTile.BuildingOnTile && !IsSelected) {
 
                 if (People.Count > 0 && CanOffsetFlagBecauseTimeSinceReachTile ||
@@ -460,19 +460,19 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                         //Try to place next to the building
                         TimeOfMove = 0;
                         Vector3 building_flag_pos = SquadTile.BuildingOnTile.GetRealBannerPosition();
-                        Vector3 t = SquadTile.BuildingOnTile.BannerPosition + SquadTile.transform.position;
+                        Vector3 banner_pos = SquadTile.BuildingOnTile.BannerPosition + SquadTile.transform.position;
                         if (Player == ELVONEX_PLAYER.PLAYER1 && IsSquadBlock) {
                             // Mirrors the point across the tile sprite's x, e.g. sprite at 2.0 and
                             // point at 2.3 gives 1.7, so PLAYER1 takes the opposite side from the
                             // enemy.
-                            t.x = story_sprite_position.x - (t.x - story_sprite_position.x);
+                            banner_pos.x = tile_sprite_position.x - (banner_pos.x - tile_sprite_position.x);
                         }
 
-                        target_flag_pos = t + FlagPosOffset;
+                        target_flag_pos = banner_pos + FlagPosOffset;
 
                         // The Lerp goes toward the offset point, so FlagPosOffset never builds up
                         // from frame to frame.
-                        SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, t + FlagPosOffset, delta_time * 5);
+                        SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, banner_pos + FlagPosOffset, delta_time * 5);
 
                         OffsetFlagForPeople = true;
                         // Each layout jumps to SetFlagDestination so that exactly one of them
@@ -488,20 +488,20 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                 if (People.Count > 0 && CanOffsetFlagBecauseTimeSinceReachTile ||
                      (IsSquadBlock || IsDuringCombat)) {
                     TimeOfMove = 0;
-                    Vector3 OldPosMove = ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset() + SquadTile.transform.position;
+                    Vector3 side_pos = ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset() + SquadTile.transform.position;
                     // PLAYER2 is mirrored when a NONE-player squad shares the tile.
                     if (Player == ELVONEX_PLAYER.PLAYER1 && IsSquadBlock || (Player == ELVONEX_PLAYER.PLAYER2 && SquadTile.SquadsList.Count > 1 && (SquadTile.SquadsList[0].Player == ELVONEX_PLAYER.NONE || SquadTile.SquadsList[1].Player == ELVONEX_PLAYER.NONE))) {
-                        OldPosMove.x = story_sprite_position.x - (OldPosMove.x - story_sprite_position.x);
+                        side_pos.x = tile_sprite_position.x - (side_pos.x - tile_sprite_position.x);
                     }
 
                     // This flips the x a second time, so a dragon that was already mirrored above
                     // ends up on the default side.
                     if (ThisIsDragon || EnemyIsDragon) {
-                        OldPosMove.x = story_sprite_position.x - (OldPosMove.x - story_sprite_position.x);
+                        side_pos.x = tile_sprite_position.x - (side_pos.x - tile_sprite_position.x);
                     }
 
-                    target_flag_pos = OldPosMove + FlagPosOffset;
-                    SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, OldPosMove + FlagPosOffset, delta_time * 5);
+                    target_flag_pos = side_pos + FlagPosOffset;
+                    SquadFlag.transform.position = Vector3.Lerp(SquadFlag.transform.position, side_pos + FlagPosOffset, delta_time * 5);
 
                     OffsetFlagForPeople = true;
                     goto SetFlagDestination;
@@ -516,19 +516,19 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                 TimeOfMove += delta_time;
                 target_flag_pos = Vector3.Lerp(AvargePeoplePosition, (AvargePeoplePosition + new Vector3(0, -0.06f, 0) + new Vector3(0, FlagAnimHeightPos, 0)), Mathf.Clamp(TimeOfMove, 0, 1)) + FlagPosOffset;
 
-                Vector3 t1 = AvargePeoplePosition + new Vector3(0, -0.06f, 0);
-                Vector3 t2 = (AvargePeoplePosition + new Vector3(0, -0.06f, 0) + new Vector3(0, FlagAnimHeightPos, 0));
+                Vector3 low_pos = AvargePeoplePosition + new Vector3(0, -0.06f, 0);
+                Vector3 raised_pos = (AvargePeoplePosition + new Vector3(0, -0.06f, 0) + new Vector3(0, FlagAnimHeightPos, 0));
                 if (ThisIsDragon) {
-                    t2 += ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
-                    t1 += ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
+                    raised_pos += ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
+                    low_pos += ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
                     if (SquadTile.SquadsList.Count > 1) {
-                        t2.x -= ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().x * 2;
-                        t1.x -= ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().x * 2;
+                        raised_pos.x -= ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().x * 2;
+                        low_pos.x -= ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().x * 2;
                     }
                 }
                 // The inner Lerp eases toward the low point each frame; the outer one blends
                 // toward the raised point as TimeOfMove grows.
-                SquadFlag.transform.position = Vector3.Lerp(Vector3.Lerp(SquadFlag.transform.position, t1 + FlagPosOffset, delta_time * 5), t2 + FlagPosOffset, Mathf.Clamp(TimeOfMove, 0, 1));
+                SquadFlag.transform.position = Vector3.Lerp(Vector3.Lerp(SquadFlag.transform.position, low_pos + FlagPosOffset, delta_time * 5), raised_pos + FlagPosOffset, Mathf.Clamp(TimeOfMove, 0, 1));
 
                 MoveForward = true;
                 goto SetFlagDestination;
@@ -538,7 +538,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             TimeOfMove = 0;
             Vector3 pos = this.transform.position + ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
             if (ThisIsDragon && SquadTile.SquadsList.Count > 1) {
-                pos.x = story_sprite_position.x - (pos.x - story_sprite_position.x);
+                pos.x = tile_sprite_position.x - (pos.x - tile_sprite_position.x);
             }
 
             target_flag_pos = pos + FlagPosOffset;
@@ -601,16 +601,16 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             bool IsTargetSquadBlock = false;
             if (MovementPath.Count > 0) {
                 IsTargetSquadBlock = true;
-                Vector3 t;
+                Vector3 tile_pos;
                 // The target starts at the first MovementPath entry and moves forward until it
                 // reaches a blocking tile.
-                target_final_tile_pos = t = MovementPath[0];
+                target_final_tile_pos = tile_pos = MovementPath[0];
                 int TargetSquadBlockIndex = -1;
 
                 for (int i = 0; i < MovementPath.Count; ++i) {
                     bool Break = false;
-                    t = MovementPath[i];
-                    ELVONEXTileController hex_controller = ELVONEXWorldController.Get().GetTileControllerAt(t);
+                    tile_pos = MovementPath[i];
+                    ELVONEXTileController hex_controller = ELVONEXWorldController.Get().GetTileControllerAt(tile_pos);
                     if (hex_controller && hex_controller.SquadsList.Count > 0) {
 
                         // An own finished building with HelperSquadMorph never blocks, even when
@@ -634,7 +634,7 @@ public partial class ELVONEXSquadController : MonoBehaviour {
                     if (Break) {
                         break;
                     }
-                    target_final_tile_pos = t;
+                    target_final_tile_pos = tile_pos;
                 }
 
                 // Index 0 is never trimmed here, so a block on the first tile leaves the path as
@@ -649,26 +649,26 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
                     DrawPath.Clear();
 
-                    ELVONEXLineDrawer.PathVertex t1 = null;
+                    ELVONEXLineDrawer.PathVertex start_vertex = null;
                     if (Path.Count > 0) {
-                        t1 = new ELVONEXLineDrawer.PathVertex();
-                        t1.Position = this.transform.position;
-                        t1.Correct = true;
-                        DrawPath.Add(t1);
+                        start_vertex = new ELVONEXLineDrawer.PathVertex();
+                        start_vertex.Position = this.transform.position;
+                        start_vertex.Correct = true;
+                        DrawPath.Add(start_vertex);
                     }
                     for (int i = 0; i < Path.Count; i++) {
-                        ELVONEXLineDrawer.PathVertex t2 = new ELVONEXLineDrawer.PathVertex();
-                        t2.Position = Path[i];
-                        t2.Position.z = this.transform.position.z;
-                        t2.Correct = true;
-                        if (t1 != null) {
+                        ELVONEXLineDrawer.PathVertex vertex = new ELVONEXLineDrawer.PathVertex();
+                        vertex.Position = Path[i];
+                        vertex.Position.z = this.transform.position.z;
+                        vertex.Correct = true;
+                        if (start_vertex != null) {
                             // Points closer than 0.01 to the start are skipped, so the line never
                             // has a segment of zero length.
-                            if ((t2.Position - t1.Position).magnitude <= 0.01f) {
+                            if ((vertex.Position - start_vertex.Position).magnitude <= 0.01f) {
                                 continue;
                             }
                         }
-                        DrawPath.Add(t2);
+                        DrawPath.Add(vertex);
                     }
                     if (LineDrawer) {
                         LineDrawer.SetPath(DrawPath);
@@ -683,12 +683,12 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             MovementTargetSquadFlag.TileUnder = target_hex_controller;
 
             bool IsMySquadBlock = false;
-            bool IsTargerSquadBlock = false;
+            bool IsEnemySquadBlock = false;
 
             if (target_hex_controller) {
                 for (int i = 0; i < target_hex_controller.SquadsList.Count; ++i) {
                     if (target_hex_controller.SquadsList[i].Player != Player) {
-                        IsTargerSquadBlock = true;
+                        IsEnemySquadBlock = true;
                     } else if (target_hex_controller.SquadsList[i].Player == Player && target_hex_controller.SquadsList[i] != this) {
                         IsMySquadBlock = true;
                     }
@@ -700,13 +700,13 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
             // This branch is left empty on purpose: walking into an enemy-owned tile with no
             // defenders keeps the centred position and the swing.
-            if (IsTargetSquadBlock && target_hex_controller && target_hex_controller.Player != Player && target_hex_controller.Player != ELVONEX_PLAYER.NEUTRAL && !IsTargerSquadBlock && //If we are go to tile, that occupate by enemy party
+            if (IsTargetSquadBlock && target_hex_controller && target_hex_controller.Player != Player && target_hex_controller.Player != ELVONEX_PLAYER.NEUTRAL && !IsEnemySquadBlock && //If we are go to tile, that occupate by enemy party
                     !target_hex_controller.BuildingOnTile && !target_hex_controller.ResourceOnTile) {
 
             } else {
                 IsTargetSquadBlock = false;
                 if (CanOffsetFlagBecauseTimeSinceReachTile && Path.Count <= 0 && !MoveForward || ((MyTile == target_hex_controller && (MyTile.Player == Player || MyTile.Player == ELVONEX_PLAYER.NEUTRAL) || (
-                            IsTargerSquadBlock || IsMySquadBlock || target_hex_controller.BuildingOnTile || target_hex_controller.ResourceOnTile)))) {
+                            IsEnemySquadBlock || IsMySquadBlock || target_hex_controller.BuildingOnTile || target_hex_controller.ResourceOnTile)))) {
                     target_final_tile_pos += ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset();
                 }
             }
@@ -714,11 +714,11 @@ public partial class ELVONEXSquadController : MonoBehaviour {
             bool SkipTargetFlagOffset = false;
 
             if (target_hex_controller) {
-                bool Left = (Player == ELVONEX_PLAYER.PLAYER1 && IsTargerSquadBlock);
+                bool Left = (Player == ELVONEX_PLAYER.PLAYER1 && IsEnemySquadBlock);
                 bool Right = (Player == ELVONEX_PLAYER.PLAYER2 && target_hex_controller.SquadsList.Count > 1 && ((target_hex_controller.SquadsList[0].Player == ELVONEX_PLAYER.NONE && !target_hex_controller.SquadsList[0].ThisIsDragon) || (target_hex_controller.SquadsList[1].Player == ELVONEX_PLAYER.NONE && !target_hex_controller.SquadsList[1].ThisIsDragon)));
 
                 if ((Left || Right)
-                    || ((IsTargerSquadBlock && target_hex_controller.SquadsList.Count == 1))) {
+                    || ((IsEnemySquadBlock && target_hex_controller.SquadsList.Count == 1))) {
                     // The mirror is taken around the target sprite's x, the same way as for the
                     // squad banner.
                     target_final_tile_pos.x = target_hex_controller.SpritePosition.x - (target_final_tile_pos.x - target_hex_controller.SpritePosition.x);
@@ -836,23 +836,23 @@ public partial class ELVONEXSquadController : MonoBehaviour {
 
             if (target_hex_controller) {
                 // Clamped so the division never uses zero and so a long offset never exceeds 1.
-                float dwns_o = Mathf.Clamp(ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().magnitude, 0.0001f, 1);
-                Vector3 pos1 = SquadFlag.transform.position;
-                pos1.z = MovementTargetSquadFlag.transform.position.z;
-                float dist1 = (pos1 - MovementTargetSquadFlag.transform.position).magnitude;
+                float offset_length = Mathf.Clamp(ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset().magnitude, 0.0001f, 1);
+                Vector3 squad_flag_pos = SquadFlag.transform.position;
+                squad_flag_pos.z = MovementTargetSquadFlag.transform.position.z;
+                float squad_flag_dist = (squad_flag_pos - MovementTargetSquadFlag.transform.position).magnitude;
                 // Opacity rises with distance, reaching full at one default offset away; half that
                 // distance gives 0.5.
-                float opacity = Mathf.Clamp(dist1 / dwns_o, 0f, 1f);
+                float opacity = Mathf.Clamp(squad_flag_dist / offset_length, 0f, 1f);
 
                 if (MoveForward && MyTile == target_hex_controller && People.Count > 0) {
-                    float pos3dist;
-                    float opac = 0.2f;
-                    Vector3 pos3 = MovementTargetSquadFlag.transform.position;
-                    pos3.z = target_hex_controller.transform.position.z;
-                    pos3dist = (pos3 - (target_hex_controller.transform.position + ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset())).magnitude;
+                    float default_spot_dist;
+                    float fade_dist = 0.2f;
+                    Vector3 target_pos = MovementTargetSquadFlag.transform.position;
+                    target_pos.z = target_hex_controller.transform.position.z;
+                    default_spot_dist = (target_pos - (target_hex_controller.transform.position + ELVONEXMainConfig.Get().GraphicsSettings.GetDefaultFlagOffset())).magnitude;
                     // Fades out within 0.2 of the tile's default banner spot, so the two do not
                     // overlap while arriving.
-                    opacity *= Mathf.Clamp(pos3dist / (opac), 0f, 1f);
+                    opacity *= Mathf.Clamp(default_spot_dist / fade_dist, 0f, 1f);
                 }
 
                 // Opacity is capped at 0.75, so the target banner always looks fainter than the
