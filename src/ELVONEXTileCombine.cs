@@ -118,7 +118,7 @@ public class ELVONEXTileCombine : MonoBehaviour
         if (MainGameObject != null && TileTypeName != string.Empty && MySpriteRenderer && MySpriteRenderers.Count > 0 && SpriteRendererTL && SpriteRendererTR && SpriteRendererBL && SpriteRendererBR
                 && MySpriteContainer != null && MySpriteContainer.SpritesContainer.Count > 0 && ELVONEXWorldController.Get().AllObjectsWithTileTag.Count > 0)
         {
-            var TmpPos = Vector3.zero;
+            var NeighbourOffset = Vector3.zero;
             bool CanTop = false;
             bool CanBot = false;
             bool CanLeft = false;
@@ -143,9 +143,9 @@ public class ELVONEXTileCombine : MonoBehaviour
                     }
                     // i is the x offset and j the y offset, so j > 0 is the tile above and i < 0
                     // the tile to the left, assuming tiles sit on a 1-unit grid.
-                    TmpPos = new Vector3(i, j, 0);
-                    var CurrentPos = MainGameObject.transform.position + TmpPos;
-                    GameObject ResultCheck = null;
+                    NeighbourOffset = new Vector3(i, j, 0);
+                    var CurrentPos = MainGameObject.transform.position + NeighbourOffset;
+                    GameObject Neighbour = null;
                     foreach (var item in ELVONEXWorldController.Get().AllObjectsWithTileTag)
                     {
                         if (item)
@@ -157,18 +157,18 @@ public class ELVONEXTileCombine : MonoBehaviour
                             {
                                 if (item.transform.position.y == CurrentPos.y)
                                 {
-                                    ResultCheck = item;
+                                    Neighbour = item;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (ResultCheck != null && ResultCheck != MainGameObject) // check for null
+                    if (Neighbour != null && Neighbour != MainGameObject) // check for null
                     {
 
-                        if (ResultCheck.transform.position.x == CurrentPos.x)
+                        if (Neighbour.transform.position.x == CurrentPos.x)
                         {
-                            if (ResultCheck.transform.position.y == CurrentPos.y)
+                            if (Neighbour.transform.position.y == CurrentPos.y)
                             {
                                 bool WasFind = false;
                                 bool WasFindInAll = false;
@@ -176,27 +176,27 @@ public class ELVONEXTileCombine : MonoBehaviour
                                 // and brackets into spaces, so "Wall(Clone)" yields the token
                                 // "Wall". Matching is by whole token, so "Wall" does not match
                                 // "WallTop".
-                                var tempReadyForCheck = ResultCheck.name.Replace("(Clone)", " ");
-                                tempReadyForCheck = tempReadyForCheck.Replace("(", " ");
-                                tempReadyForCheck = tempReadyForCheck.Replace(")", " ");
-                                var tempReadyForTypeCheck = tempReadyForCheck.Split(' ');
+                                var NeighbourName = Neighbour.name.Replace("(Clone)", " ");
+                                NeighbourName = NeighbourName.Replace("(", " ");
+                                NeighbourName = NeighbourName.Replace(")", " ");
+                                var NeighbourNameWords = NeighbourName.Split(' ');
                                 if (TypesSplited.Length > 0)
                                 {
                                     foreach (var strType in TypesSplited)
                                     {
                                         var tmpContainsType = false;
-                                        if (tempReadyForTypeCheck.Length > 0)
+                                        if (NeighbourNameWords.Length > 0)
                                         {
-                                            foreach (var tmpSplitedStr in tempReadyForTypeCheck)
+                                            foreach (var NameWord in NeighbourNameWords)
                                             {
-                                                if (tmpSplitedStr == strType)
+                                                if (NameWord == strType)
                                                 {
                                                     tmpContainsType = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        else if (ResultCheck.name.Contains(strType)) tmpContainsType = true;
+                                        else if (Neighbour.name.Contains(strType)) tmpContainsType = true;
 
                                         // WasFind means the neighbour shares any listed type and
                                         // shapes edges; WasFindInAll means it shares the primary
@@ -215,18 +215,18 @@ public class ELVONEXTileCombine : MonoBehaviour
                                 else
                                 {
                                     bool tmpContainsType = false;
-                                    if (tempReadyForTypeCheck.Length > 0)
+                                    if (NeighbourNameWords.Length > 0)
                                     {
-                                        foreach (var tmpSplitedStr in tempReadyForTypeCheck)
+                                        foreach (var NameWord in NeighbourNameWords)
                                         {
-                                            if (tmpSplitedStr == MyTypeName)
+                                            if (NameWord == MyTypeName)
                                             {
                                                 tmpContainsType = true;
                                                 break;
                                             }
                                         }
                                     }
-                                    else if (ResultCheck.name.Contains(MyTypeName)) tmpContainsType = true;
+                                    else if (Neighbour.name.Contains(MyTypeName)) tmpContainsType = true;
 
                                     if (tmpContainsType)
                                     {
@@ -238,7 +238,7 @@ public class ELVONEXTileCombine : MonoBehaviour
                                 {
                                     if (WasFindInAll)
                                     {
-                                        var LocalTile = ResultCheck.GetComponentInChildren<ELVONEXTileCombine>();
+                                        var LocalTile = Neighbour.GetComponentInChildren<ELVONEXTileCombine>();
                                         if (LocalTile && !LocalTile.IsBig)
                                             Count++;
                                     }
