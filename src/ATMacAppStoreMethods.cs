@@ -22,9 +22,8 @@ public class ATMacAppStoreMethods : ATMethods
 	}
 	public override ATAchievements.Achievement GetAchievement(string id)
 	{
-		{
 		if(FakeServer)
-			return FakeServer.GetAchievement(id);}
+			return FakeServer.GetAchievement(id);
 		return null;
 	}
 	public override void IncrementAchievement(string id, int numSteps)
@@ -41,7 +40,7 @@ public class ATMacAppStoreMethods : ATMethods
 			// Progress is sent as a percentage, e.g. 3 of 12 steps reports 25.
 			Social.ReportProgress(
 				id, 
-				((double)achievement.CurrentSteps/(double)achievement.TotalSteps)*100, 
+				((double)achievement.CurrentSteps/achievement.TotalSteps)*100, 
 				result => {
 					Debug.Log(result ? "Reported achievement" : "Failed to report achievement");
 				});
@@ -63,7 +62,7 @@ public class ATMacAppStoreMethods : ATMethods
 		{
 			Social.ReportProgress(
 				id, 
-				((double)achievement.CurrentSteps/(double)achievement.TotalSteps)*100, 
+				((double)achievement.CurrentSteps/achievement.TotalSteps)*100, 
 				result => {
 					Debug.Log(result ? "Reported achievement" : "Failed to report achievement");
 				});
