@@ -163,12 +163,12 @@ public class ELVONEXSpriteAnimator : MonoBehaviour
 	{		
 		if (Sprites.Length > 0) {
 			value = Mathf.Clamp (value, 0, 1);
-			float prevValue = value * Sprites.Length;
+			float framePosition = value * Sprites.Length;
 
 			// The frame is the value's share of the sprites; the counter keeps the rest of that
 			// frame's time.
-			FrameCount = (int)prevValue;
-			DelayBetweenFramesCounter = 1 - (prevValue - FrameCount);
+			FrameCount = (int)framePosition;
+			DelayBetweenFramesCounter = 1 - (framePosition - FrameCount);
 
 			if (FrameCount >= 0 && FrameCount < Sprites.Length && Sprites[FrameCount] && SpriteRendererToAnimate && SpriteRendererToAnimate.sprite != Sprites[FrameCount]) {
 				SpriteRendererToAnimate.sprite = Sprites[FrameCount];
@@ -238,7 +238,7 @@ public class ELVONEXSpriteAnimator : MonoBehaviour
 
 	public bool isPlaying {
 		get {			
-			return DuringPlaying == true;
+			return DuringPlaying;
 		}
 	}
 }
