@@ -37,7 +37,7 @@ public class ELVONEXSimpleChildRandomizer : MonoBehaviour {
 			
 			// How many recent picks to exclude; at most childCount-1. Example: 5 children at 0.5
 			// gives 2.
-			int canSaveCount = (int)Mathf.Min (transform.childCount * NonRepeatRatio, (float)(transform.childCount-1));
+			int canSaveCount = (int)Mathf.Min (transform.childCount * NonRepeatRatio, transform.childCount-1);
 			List <int> listOfPossibleID = new List<int> ();
 			for (int i = 0; i < transform.childCount; i++) {
 				bool wasInLastID = false;
