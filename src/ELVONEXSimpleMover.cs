@@ -43,24 +43,22 @@ public class ELVONEXSimpleMover : MonoBehaviour
 			{
 				IsDuringMovement = false;
 				RemainingTimeToMove = 0;
-				Vector3 newLocalPosition = DestPos;                
-				transform.position = newLocalPosition;
+				transform.position = DestPos;
             }
 			else
 			{
 				float elapsedTime = TimeToMove - RemainingTimeToMove;
                 // Distance covered is v0*t + a*t*t/2 along the normalized direction.
-                Vector3 newLocalPosition = StartPos + Dir * (BeginSpeed * elapsedTime + Acceleration * elapsedTime * elapsedTime / 2);
-                transform.position = newLocalPosition;
+                transform.position = StartPos + Dir * (BeginSpeed * elapsedTime + Acceleration * elapsedTime * elapsedTime / 2);
             }
 		}
 	}
 
 	public static float DiagonalMoveSpeed(Vector3 startPos, Vector3 destPos)
 	{
-		Vector2 tileControllerPosition = new Vector2(startPos.x, startPos.y);
+		Vector2 startPosition = new Vector2(startPos.x, startPos.y);
 		Vector2 destPosition = new Vector2(destPos.x, destPos.y);
-		Vector2 diff = tileControllerPosition - destPosition;
+		Vector2 diff = startPosition - destPosition;
 
 		float movementSpeedRatio = 1;
 		// Moves whose x and y spans differ by no more than half a unit count as diagonal and get
