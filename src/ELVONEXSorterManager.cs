@@ -31,18 +31,18 @@ public class ELVONEXSorterManager : MonoBehaviour
 				return Instance;
 			} else {								
 				if (ELVONEXWorldController.Get () && Instance == null) {
-					GameObject obj = GameObject.Find ("CYESORTERMANAGER");
-					if (!obj) {
+					GameObject managerObject = GameObject.Find ("CYESORTERMANAGER");
+					if (!managerObject) {
 						Prefab = Resources.Load ("CYESORTERMANAGER") as GameObject;
 						if (Prefab) {
-							obj = Instantiate (Prefab);
-							obj.name = "CYESORTERMANAGER";	
+							managerObject = Instantiate (Prefab);
+							managerObject.name = "CYESORTERMANAGER";	
 						}
 					}
 
-					if (obj) {
-						DontDestroyOnLoad (obj);
-						Instance = (ELVONEXSorterManager)obj.GetComponent <ELVONEXSorterManager>();
+					if (managerObject) {
+						DontDestroyOnLoad (managerObject);
+						Instance = managerObject.GetComponent <ELVONEXSorterManager>();
 					}
 				}
 			}
@@ -96,17 +96,17 @@ public class ELVONEXSorterManager : MonoBehaviour
 	{		
 		// Walks backwards and takes Previous before acting, so removing the current node does not
 		// break the loop.
-		LinkedListNode <ELVONEXSpriteSorter> lastNode = AllSpriteSorters.Last;
-		LinkedListNode <ELVONEXSpriteSorter> currentNode = lastNode;
-		while (currentNode != null) 
+		LinkedListNode <ELVONEXSpriteSorter> node = AllSpriteSorters.Last;
+		LinkedListNode <ELVONEXSpriteSorter> nextNode = node;
+		while (nextNode != null) 
 		{
-			lastNode = currentNode;
-			currentNode = currentNode.Previous;
+			node = nextNode;
+			nextNode = nextNode.Previous;
 
-			ELVONEXSpriteSorter sorter = lastNode.Value;
+			ELVONEXSpriteSorter sorter = node.Value;
 			// Destroyed Unity objects compare equal to null here and are pruned.
 			if (sorter == null) {
-				AllSpriteSorters.Remove (lastNode);
+				AllSpriteSorters.Remove (node);
 			} else {				
 				sorter.UpdateSorter ();			
 			}
