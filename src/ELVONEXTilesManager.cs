@@ -56,18 +56,18 @@ public class ELVONEXTilesManager : MonoBehaviour {
         AllTileControllers.Remove(tile);
     }
     void Update() {
-        LinkedListNode<ELVONEXTileController> counter = AllTileControllers.Last;
-        LinkedListNode<ELVONEXTileController> scout = counter;
+        LinkedListNode<ELVONEXTileController> node = AllTileControllers.Last;
+        LinkedListNode<ELVONEXTileController> scout = node;
         // Walks from last to first and reads Previous before touching the current node, so
         // removing that node does not break the walk.
         while (scout != null) {
-            counter = scout;
+            node = scout;
             scout = scout.Previous;
-            ELVONEXTileController tileC = counter.Value;
+            ELVONEXTileController tileC = node.Value;
             // Destroyed controllers compare equal to null in Unity, so dead entries are pruned
             // here instead of being updated.
             if (tileC == null) {
-                AllTileControllers.Remove(counter);  // No tileC, force to remove
+                AllTileControllers.Remove(node);  // No tileC, force to remove
             } else {
                 tileC.UpdateTile();
             }
@@ -77,14 +77,14 @@ public class ELVONEXTilesManager : MonoBehaviour {
     bool WasFirstLateUpdate;
 
     void LateUpdate() {
-        LinkedListNode<ELVONEXTileController> counter = AllTileControllers.Last;
-        LinkedListNode<ELVONEXTileController> scout = counter;
+        LinkedListNode<ELVONEXTileController> node = AllTileControllers.Last;
+        LinkedListNode<ELVONEXTileController> scout = node;
         while (scout != null) {
-            counter = scout;
+            node = scout;
             scout = scout.Previous;
-            ELVONEXTileController tileC = counter.Value;
+            ELVONEXTileController tileC = node.Value;
             if (tileC == null) {
-                AllTileControllers.Remove(counter);  // No tileC, force to remove
+                AllTileControllers.Remove(node);  // No tileC, force to remove
             } else {
                 tileC.LateUpdateTile();
             }
