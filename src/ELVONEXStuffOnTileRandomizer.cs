@@ -115,7 +115,7 @@ public class ELVONEXStuffOnTileRandomizer : MonoBehaviour
 					// or near them, are skipped.
 					if (WithoutRepetition && StuffOnTileRandomizers.Length > 0)
 					{
-						bool HasAnyObjectInRandomizer = true;
+						bool IsTileFreeOfOtherRandomizers = true;
 						foreach (ELVONEXStuffOnTileRandomizer TempStuffOnTileRandomizer in StuffOnTileRandomizers)
 						{
 							if (TempStuffOnTileRandomizer == this)
@@ -123,39 +123,39 @@ public class ELVONEXStuffOnTileRandomizer : MonoBehaviour
 								continue;
 							}
 							
-							HasAnyObjectInRandomizer = true;
+							IsTileFreeOfOtherRandomizers = true;
 							foreach (ELVONEXTileController TempRandomerTile in TempStuffOnTileRandomizer.TilesList)
 							{
 								if (TempRandomerTile == TempTile ||
 									(BreakCounter > 0 && 
 									(TempRandomerTile.transform.position - TempTile.transform.position).magnitude <= 0.1f + BreakCounter))
 								{
-									HasAnyObjectInRandomizer = false;
+									IsTileFreeOfOtherRandomizers = false;
 									break;
 								}
 							}
-							if (!HasAnyObjectInRandomizer)
+							if (!IsTileFreeOfOtherRandomizers)
 							{
 								break;
 							}
 						}
-						if (!HasAnyObjectInRandomizer)
+						if (!IsTileFreeOfOtherRandomizers)
 						{
 							continue;
 						}
 					}
-					bool HasAnyObject = true;
+					bool IsTileFree = true;
 					foreach (ELVONEXTileController EachTile in TilesList)
 					{
 						if (EachTile == TempTile ||
 							(BreakCounter > 0 && 
 							(EachTile.transform.position - TempTile.transform.position).magnitude <= 0.5f + BreakCounter))
 						{
-							HasAnyObject = false;
+							IsTileFree = false;
 							break;
 						}
 					}
-					if (!HasAnyObject)
+					if (!IsTileFree)
 					{
 						continue;
 					}
