@@ -61,32 +61,32 @@ public class ELVONEXMarginRecompose : MonoBehaviour
 			if (TopMargin)
 			{
 				// The top edge sits at the top of the bounds, centred in x, with z at 0.
-				Vector3 TempTransform = ELVONEXWorldController.Get().GlobalBounds.max;
-				TempTransform.x = ELVONEXWorldController.Get().GlobalBounds.center.x;
-				TempTransform.z = 0.0f;
-				TopMargin.transform.position = TempTransform;
+				Vector3 TempPosition = ELVONEXWorldController.Get().GlobalBounds.max;
+				TempPosition.x = ELVONEXWorldController.Get().GlobalBounds.center.x;
+				TempPosition.z = 0.0f;
+				TopMargin.transform.position = TempPosition;
 			}
 			if (BottomMargin)
 			{
-				Vector3 TempTransform = ELVONEXWorldController.Get().GlobalBounds.min;
-				TempTransform.x = ELVONEXWorldController.Get().GlobalBounds.center.x;
-				TempTransform.z = 0.0f;
-				BottomMargin.transform.position = TempTransform;
+				Vector3 TempPosition = ELVONEXWorldController.Get().GlobalBounds.min;
+				TempPosition.x = ELVONEXWorldController.Get().GlobalBounds.center.x;
+				TempPosition.z = 0.0f;
+				BottomMargin.transform.position = TempPosition;
 			}
 			if (LeftMargin)
 			{
 				// Left and right pieces both sit at the top y of the bounds, at the min and max x.
-				Vector3 TempTransform = ELVONEXWorldController.Get().GlobalBounds.min;
-				TempTransform.y = ELVONEXWorldController.Get().GlobalBounds.max.y;
-				TempTransform.z = 0.0f;
-				LeftMargin.transform.position = TempTransform;
+				Vector3 TempPosition = ELVONEXWorldController.Get().GlobalBounds.min;
+				TempPosition.y = ELVONEXWorldController.Get().GlobalBounds.max.y;
+				TempPosition.z = 0.0f;
+				LeftMargin.transform.position = TempPosition;
 			}
 			if (RightMargin)
 			{
-				Vector3 TempTransform = ELVONEXWorldController.Get().GlobalBounds.max;
-				TempTransform.y = ELVONEXWorldController.Get().GlobalBounds.max.y;
-				TempTransform.z = 0.0f;
-				RightMargin.transform.position = TempTransform;
+				Vector3 TempPosition = ELVONEXWorldController.Get().GlobalBounds.max;
+				TempPosition.y = ELVONEXWorldController.Get().GlobalBounds.max.y;
+				TempPosition.z = 0.0f;
+				RightMargin.transform.position = TempPosition;
 			}
 			WasRecompose = true;
 		}
