@@ -113,7 +113,7 @@ public class ELVONEXParticleSorter : MonoBehaviour
 			if (SnapToGround && MyTileUnder && MyTileUnder.TileSpriteRender) {
 				// Snapped objects sort by the tile's ground line (half a unit plus the tile
 				// sprite's local offset) instead of their own height.
-				CurrentSortingOrder = -(int)(((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting)) * 1000);
+				CurrentSortingOrder = -(int)((0.5f + (MyTileUnder.Position.y - MyTileUnder.TileSpriteRender.transform.localPosition.y) + AddZToSorting) * 1000);
 				CurrentSortingOrder += -(int)(MyTileUnder.TileSpriteRender.transform.position.x);
 			}
 			else {
